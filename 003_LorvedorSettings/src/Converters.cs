@@ -384,6 +384,31 @@ namespace Lorvedor.Settings
 		}
 	}
 
+	/// <summary>
+	/// Maps true to TrueValue and false to FalseValue. ConvertBack gives true only for a value
+	/// equal to TrueValue, so a TrueValue of null maps null back to true.
+	/// </summary>
+	public class BoolToTConverter<T> : IValueConverter
+	{
+		public    T   TrueValue { get; set; }
+		public    T   FalseValue { get; set; }
+		public object Convert(object      value,
+							  Type        targetType,
+							  object      parameter,
+							  CultureInfo culture)
+		{
+			return (value is bool && (bool)value) ? TrueValue : FalseValue;
+		}
+
+		public object ConvertBack(object      value,
+								  Type        targetType,
+								  object      parameter,
+								  CultureInfo culture)
+		{
+			return Object.Equals(value, TrueValue);
+		}
+	}
+
 	[ValueConversion(typeof(bool), typeof(string))]
 	public class BoolToStringConverter : BoolToTConverter<string>
 	{

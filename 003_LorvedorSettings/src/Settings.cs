@@ -96,6 +96,8 @@ namespace Lorvedor.Settings
                         }
                         catch(Exception)
                         {
+                            // The property is the text target while the default is the source value.
+                            persistentSettings[kvPair.Key].setDefaultValue(kvPair.Key);
                         }
                     }
                 }
