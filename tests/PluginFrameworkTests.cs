@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Lorvedor.PluginFramework;
+using Lorvedor.Settings;
+using LorvedorTofApiExt;
+using LorvedorTofApiExt.C;
+using Xunit;
+
+namespace Lorvedor.Tests
+{
+    /// <summary>
+    /// Plugin settings declared the way VisualizerSettings declares its own.
+    /// </summary>
+    public class SamplePluginSettings : PluginSettings
+    {
+        public SamplePluginSettings(MasterSettings masterSettings, LorvedorTofApiSettings lorvedorTofApiSettings, string pluginType)
+            : base(masterSettings, lorvedorTofApiSettings, pluginType)
+        {
+            collectProperties();
+        }
+
+        private SettingPlain<double> posX_ = new SettingPlain<double>(420);
+        [Persistent] public double PosX { get { return posX_.targetVal; } set { posX_.setTarget(value); } }
+        [Validated] public double posX { get { return posX_.sourceVal; } set { posX_.setSource(value); } }
+
+        private SettingNumberString<int> slidingAverageCount_ = new SettingNumberString<int>(10, 0, 1, 200);
+        [Persistent] public string SlidingAverageCount { get { return slidingAverageCount_.targetVal; } set { slidingAverageCount_.setTarget(value); } }
+        [Validated] public int slidingAverageCount { get { return slidingAverageCount_.sourceVal; } set { slidingAverageCount_.setSource(value); } }
+    }
+
+    public class PluginFrameworkTests
+    {
+        private static readonly Dictionary<string, object> empty = new Dictionary<string, object>();
+
+        [Fact]
+        public void SavedMasterSettingsGiveBackThePluginsAndTheApiSettings()
+        {
+            var master = new MasterSettings();
+            master.init(empty);
+            var api = new LorvedorTofApiExt.LorvedorTofApiExt(empty);
+            api.settings.configInterfaceType = InterfaceType.Bltstream;
+            api.settings.configBltstreamFilename = "recording.bltstream";
+            master.LorvedorTofApiSettings = api.settings;
+            var visualizer = new SamplePluginSettings(master, api.settings, "Visualizer");
+            visualizer.init(empty);
+            visualizer.posX = 100;
+            var discovery = new PluginSettings(master, api.settings, "Discovery");
+            discovery.init(empty);
+            master.PluginsSettings.Add(visualizer);
+            master.PluginsSettings.Add(discovery);
+            string file = Path.Combine(Path.GetTempPath(), "lorvedor-" + Guid.NewGuid() + ".settings");
+            try
+            {
+                Settings.Settings.save(master.getPersistentDic(), file);
+                Dictionary<string, object> dic = Settings.Settings.load(file);
+
+                // read back the way CyveTro's start reads them
+                var plugins = Settings.Settings.tryGetSetting<List<Dictionary<string, object>>>("PluginsSettings", dic, null);
+                Assert.Equal(new[] { "Visualizer", "Discovery" }, plugins.Select(d => (string)d["PluginType"]));
+                Assert.Equal(100.0, plugins[0]["PosX"]);
+                var restored = new LorvedorTofApiExt.LorvedorTofApiExt(Settings.Settings.tryGetSetting("LorvedorTofApiSettings", dic, empty));
+                Assert.Equal(InterfaceType.Bltstream, restored.settings.configInterfaceType);
+                Assert.Equal("recording.bltstream", restored.settings.configBltstreamFilename);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void PluginSettingsReportAValueOutOfRange()
+        {
+            var master = new MasterSettings();
+            var settings = new SamplePluginSettings(master, new LorvedorTofApiSettings(), "Visualizer");
+            settings.init(empty);
+
+            settings.SlidingAverageCount = "500";
+
+            Assert.True(settings.hasError(out List<string> errors));
+            Assert.Equal("SlidingAverageCount: '500': Please enter a value in the range 1 - 200.", errors.Single());
+            Assert.Equal(10, settings.slidingAverageCount);
+        }
+    }
+}
