@@ -91,10 +91,10 @@ namespace Lorvedor.PluginHosts
         productionInstance_ = !(batchWorkStation == null && batchWorkJob == null && batchWorkInputDir == null);
         if (!productionInstance_)
         {
-          // The settings merge in this order, and later sources overwrite earlier keys: the file
-          // loaded here, then AppData, then the -settings file, then a stream file given as
-          // argument.
-          dic = Settings.Settings.loadFromAppData("CyveTro.settings");
+          // The settings merge in this order, and later sources overwrite earlier keys: the defaults
+          // file in the program folder (the exe's name with .settings), then AppData, then the
+          // -settings file, then a stream file given as argument.
+          dic = Settings.Settings.load(Os.getFolderAndFilename(Assembly.GetAssembly(GetType())).Replace(".exe", "") + ".settings");
           loadedSettingsFromProgramFolder_ = dic.Count > 0;
           string appDataPath = Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "CyveTro"), "CyveTro.settings");
           var dicAppData = Settings.Settings.load(appDataPath);
@@ -159,6 +159,17 @@ namespace Lorvedor.PluginHosts
             return;
           }
         }
+        // The interface list is filled before the API settings are bound, so the bound choice
+        // finds its entry.
+        List<int> supportedInterfaceTypes;
+        if (lorvedorTofApi_.getVersion(out string versionStr, out string timestampStr, out supportedInterfaceTypes) == C.Status.OK)
+        {
+          foreach (int interfaceType in supportedInterfaceTypes)
+          {
+            cbInterfaceType.Items.Add(LorvedorTofApiExt.LorvedorTofApiExt.getName((LorvedorTofApiExt.C.InterfaceType)interfaceType));
+          }
+        }
+
         // Both settings objects must refer to the API's own settings instance, so edits in the UI
         // reach the device.
         settings_.LorvedorTofApiSettings = lorvedorTofApi_.settings;
@@ -205,15 +216,6 @@ namespace Lorvedor.PluginHosts
       {
         Close();
         return;
-      }
-
-      List<int> supportedInterfaceTypes;
-      if (lorvedorTofApi_.getVersion(out string versionStr, out string timestampStr, out supportedInterfaceTypes) == C.Status.OK)
-      {
-        foreach (int interfaceType in supportedInterfaceTypes)
-        {
-          cbInterfaceType.Items.Add(LorvedorTofApiExt.LorvedorTofApiExt.getName((LorvedorTofApiExt.C.InterfaceType)interfaceType));
-        }
       }
 
       try
@@ -905,11 +907,10 @@ namespace Lorvedor.PluginHosts
       if (e.Key == Key.Enter || e.Key == Key.Return)
       {
         bool ok = double.TryParse(settings_.StreamPosInput, out double pos);
-        Mouse.OverrideCursor = Cursors.Wait;
-        // When the text does not parse, no work item is queued, so the wait cursor set above is
-        // not reset here.
+        // When the text does not parse, nothing is queued and the cursor stays as it is.
         if (ok)
         {
+          Mouse.OverrideCursor = Cursors.Wait;
           ThreadPool.QueueUserWorkItem(_ =>
           {
             // Converts the 1-based input back to the 0-based register and clamps at 0. For
@@ -1090,7 +1091,7 @@ namespace Lorvedor.PluginHosts
           }
         }
       }));
-      itemRestoreDefaults.ToolTip = "Save current windows with their positions and content as the default";
+      itemRestoreDefaults.ToolTip = "Restore the default windows with their positions and content";
       itemSettingsPopup.Items.Add(itemRestoreDefaults);
       return itemSettingsPopup;
     }
@@ -1362,8 +1363,9 @@ namespace Lorvedor.PluginHosts
         }
         try
         {
-          // Writing a one-byte file checks that the name is writable and truncates any old file,
-          // before grabbing starts on a pool thread.
+          // The parent folder is created first, then writing a one-byte file checks that the name
+          // is writable and truncates any old file, before grabbing starts on a pool thread.
+          System.IO.Directory.CreateDirectory(System.IO.Directory.GetParent(filename).FullName);
           File.WriteAllBytes(filename, new byte[] { 0x01 });
         }
         catch
@@ -1372,9 +1374,6 @@ namespace Lorvedor.PluginHosts
           return;
         }
         settings_.grabbingFilename = filename;
-
-        // The parent folder is created here, but the probe write above already needs it to exist.
-        System.IO.Directory.CreateDirectory(System.IO.Directory.GetParent(filename).FullName);
 
         ThreadPool.QueueUserWorkItem(_ =>
         {

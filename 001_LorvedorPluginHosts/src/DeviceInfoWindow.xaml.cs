@@ -171,8 +171,7 @@ namespace Lorvedor.PluginHosts
 
           } catch
           {
-            // This fallback label reads "Assembly date", not "Firmware build date".
-            infosAddittional.Add("Assembly date");
+            infosAddittional.Add("Firmware build date");
             infosAddittional.Add(value0 + "-" + value1 + "-" + value2 + " " + value3 + ":" + value4 + ":" + value5);
           } // try catch
 

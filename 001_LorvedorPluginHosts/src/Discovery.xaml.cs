@@ -67,7 +67,7 @@ namespace Lorvedor.PluginHosts
 					{
 					errors = LorvedorTofApi.stopDiscovery(discoveryHandles_);
 					}
-				if (errors.Count > 0) Debug.WriteLine(0, $"Errors stopping discovery:{Utils.nl}{String.Join(Utils.nl, errors)}");
+				if (errors.Count > 0) Debug.WriteLine($"Errors stopping discovery:{Utils.nl}{String.Join(Utils.nl, errors)}");
 				});
 
 			Mouse.OverrideCursor = null;
