@@ -19,6 +19,7 @@ namespace Lorvedor.Plugins
     using LorvedorTofApiExt.Classes;
     using LorvedorTofApiExt.C;
     using LorvedorTofApiExt.StaticClasses;
+    using LorvedorTofApiExt.Enums;
     using SysafenExtensions.Graphing;
 
     /// <summary>
@@ -26,7 +27,7 @@ namespace Lorvedor.Plugins
     /// </summary>
     public partial class Evk7512xConfiguration : Plugin
     {
-        private Menu menu_;
+        private PluginMenu menu_;
         private Timer logTimer_;
         private ConcurrentQueue<Frame> queue_;
         private Thread thread_;
@@ -37,25 +38,20 @@ namespace Lorvedor.Plugins
         /// <summary>
         /// Constructor
         /// </summary>
+        /// <param name="lorvedorTofApi">The API of the connected device</param>
         /// <param name="pluginHost">A reference to the object representing the plugin host</param>
         /// <param name="dicParent">The configuration of the plugin host</param>
-        public Evk7512xConfiguration(IPluginHost pluginHost, Dictionary<string, object> dicParent)
-                : base(pluginHost)
+        public Evk7512xConfiguration(LorvedorTofApiExt.LorvedorTofApi lorvedorTofApi, IPluginHost pluginHost, Dictionary<string, object> dicParent)
+                : base(lorvedorTofApi, pluginHost)
         {
             // Init GUI
             this.InitializeComponent();
 
             // Init base class
-            base.pluginSettings = new Evk7512xConfigurationSettings(pluginHost, this.GetType().Name);
-
-            // Change default values in settings
-            pluginSettings.posX.changeDefaultValue(1020);
-            pluginSettings.posY.changeDefaultValue(20);
-            pluginSettings.width.changeDefaultValue(600);
-            pluginSettings.height.changeDefaultValue(640);
+            base.pluginSettings = new Evk7512xConfigurationSettings(pluginHost.masterSettings, lorvedorTofApi.settings, this.GetType().Name);
 
             // Init settings
-            Dictionary<string, object> fromFile = MasterSettings.loadFromAppData(this.GetType().Name);
+            Dictionary<string, object> fromFile = MasterSettings.loadFromAppData(this.GetType());
             // Values saved in app data are combined with the host's dictionary before init.
             pluginSettings.init(fromFile.addOrReplace(dicParent));
             pluginSettings.WindowTitle = "EVK7512x Configuration";
@@ -91,7 +87,7 @@ namespace Lorvedor.Plugins
         {
             // Added without Grid.Row, so the menu lands in row 0, the Auto-height row above the
             // scroll viewer.
-            this.menu_ = new Menu(this);
+            this.menu_ = new PluginMenu(this.lorvedorTofApi_, this.pluginHost_);
             this.menu_.addMenuItemTools();
             this.menu_.addConfiguration();
             this.menu_.addMenuItemFrameModes();
@@ -111,8 +107,8 @@ namespace Lorvedor.Plugins
             signal("");
 
             // Hooks come last, so handlers only run once the queue and worker are ready.
-            this.lorvedorTofApi.hookSettingChanged(lorvedorTofApiSettingChangedHandler);
-            this.lorvedorTofApi.frameArrived += frameArrivedHandler;
+            this.lorvedorTofApi_.hookSettingChanged(lorvedorTofApiSettingChangedHandler);
+            this.lorvedorTofApi_.frameArrived += frameArrivedHandler;
         }
 
         /// <summary>
@@ -123,8 +119,8 @@ namespace Lorvedor.Plugins
         protected override void plugin_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             // Unhooked first so no frame is queued after the worker stops.
-            this.lorvedorTofApi.unhookSettingChanged(lorvedorTofApiSettingChangedHandler);
-            this.lorvedorTofApi.frameArrived -= frameArrivedHandler;
+            this.lorvedorTofApi_.unhookSettingChanged(lorvedorTofApiSettingChangedHandler);
+            this.lorvedorTofApi_.frameArrived -= frameArrivedHandler;
 
             // Must be set before Join, since the worker leaves its loops only when it sees this
             // flag.
@@ -148,23 +144,23 @@ namespace Lorvedor.Plugins
         {
             // Only these two keys change which rows are shown. All other settings are ignored
             // here.
-            if (key == nameof(this.lorvedorTofApi.lorvedorTofApiSettings.SequentialNr) || key == nameof(this.lorvedorTofApi.lorvedorTofApiSettings.DeviceType))
+            if (key == nameof(this.lorvedorTofApi_.settings.SequentialNr) || key == nameof(this.lorvedorTofApi_.settings.DeviceType))
             {
-                if (this.lorvedorTofApi.lorvedorTofApiSettings.DeviceType == (int)CaptureBoardDeviceType.Evk7512x)
+                if (this.lorvedorTofApi_.settings.DeviceType == (int)CaptureBoardDeviceType.Evk7512x)
                 {
                     this.pluginSettings.WindowEnabled = true;
 
                     // Only DeviceType 12782 with SequentialNr from 30001 to 59998 shows the old
                     // gain row. For any other Evk7512x the three visibility flags keep their last
                     // values.
-                    if (this.lorvedorTofApi.lorvedorTofApiSettings.DeviceType == 12782 && this.lorvedorTofApi.lorvedorTofApiSettings.SequentialNr > 30000 && this.lorvedorTofApi.lorvedorTofApiSettings.SequentialNr < 59999)
+                    if (this.lorvedorTofApi_.settings.DeviceType == 12782 && this.lorvedorTofApi_.settings.SequentialNr > 30000 && this.lorvedorTofApi_.settings.SequentialNr < 59999)
                     {
                         this.pluginSettings.Visibility1 = Visibility.Visible;
                         this.pluginSettings.Visibility2 = Visibility.Collapsed;
                         this.pluginSettings.Visibility3 = Visibility.Collapsed;
                     }
                 }
-                else if (this.lorvedorTofApi.lorvedorTofApiSettings.DeviceType == (int)CaptureBoardDeviceType.Evk7502x)
+                else if (this.lorvedorTofApi_.settings.DeviceType == (int)CaptureBoardDeviceType.Evk7502x)
                 {
                     this.pluginSettings.WindowEnabled = true;
                     this.pluginSettings.Visibility1 = Visibility.Collapsed;
@@ -451,7 +447,7 @@ namespace Lorvedor.Plugins
         /// </summary>
         private void tick(object state)
         {
-            if ((this.lorvedorTofApi.lorvedorTofApiSettings.DeviceType == (int)CaptureBoardDeviceType.Evk7512x || this.lorvedorTofApi.lorvedorTofApiSettings.DeviceType == (int)CaptureBoardDeviceType.Evk7502x) && this.lorvedorTofApi.isConnected)
+            if ((this.lorvedorTofApi_.settings.DeviceType == (int)CaptureBoardDeviceType.Evk7512x || this.lorvedorTofApi_.settings.DeviceType == (int)CaptureBoardDeviceType.Evk7502x) && this.lorvedorTofApi_.isConnected)
             {
                 // Each read below has its own try, so one failing register leaves the others
                 // usable. The message of a failed read is kept here and shown in place of the
@@ -480,43 +476,43 @@ namespace Lorvedor.Plugins
                 Register regStatus2 = null;
 
                 //Sensor (LVDS) temperature
-                try { mainBoardTemp = this.lorvedorTofApi.readRegister("MainBoardTemp"); }
+                try { mainBoardTemp = this.lorvedorTofApi_.readRegister("MainBoardTemp"); }
                 catch (Exception e) { errorSensor = e.Message; }
 
                 //Illumination temperature
-                try { ledBoardTemp = this.lorvedorTofApi.readRegister("LedBoardTemp"); }
+                try { ledBoardTemp = this.lorvedorTofApi_.readRegister("LedBoardTemp"); }
                 catch (Exception e) { errorIllumination = e.Message; }
 
                 //TofCC temperature
-                try { baseBoardTemp = this.lorvedorTofApi.readRegister("BaseBoardTemp"); }
+                try { baseBoardTemp = this.lorvedorTofApi_.readRegister("BaseBoardTemp"); }
                 catch (Exception e) { errorTofCc = e.Message; }
 
                 //Processor temperature
-                try { processorStatus = this.lorvedorTofApi.readRegister("ProcessorStatus"); }
+                try { processorStatus = this.lorvedorTofApi_.readRegister("ProcessorStatus"); }
                 catch (Exception e) { errorProcessor = e.Message; }
 
                 //Calibration status
-                try { calibStatus = this.lorvedorTofApi.readRegister("CalibStatus"); }
+                try { calibStatus = this.lorvedorTofApi_.readRegister("CalibStatus"); }
                 catch (Exception e) { errorCalibStatus1 = e.Message; }
 
                 //Calibration status 2
-                try { calibStatus2 = this.lorvedorTofApi.readRegister("CalibStatus2"); }
+                try { calibStatus2 = this.lorvedorTofApi_.readRegister("CalibStatus2"); }
                 catch (Exception e) { errorCalibStatus2 = e.Message; }
 
                 //Image processing configuration
-                try { imgProcConfig = this.lorvedorTofApi.readRegister("ImgProcConfig"); }
+                try { imgProcConfig = this.lorvedorTofApi_.readRegister("ImgProcConfig"); }
                 catch (Exception e) { errorImgProcConfig = e.Message; }
 
                 //Aggregate binning factor to determine what lens table to use
-                try { imageDataFormat = this.lorvedorTofApi.readRegister("ImageDataFormat"); }
+                try { imageDataFormat = this.lorvedorTofApi_.readRegister("ImageDataFormat"); }
                 catch (Exception e) { errorImageDataFormat = e.Message; }
 
                 //Error status
-                try { regStatus = this.lorvedorTofApi.readRegister("3: Status"); }
+                try { regStatus = this.lorvedorTofApi_.readRegister("3: Status"); }
                 catch (Exception e) { errorStatus = e.Message; }
 
                 //Error status 2
-                try { regStatus2 = this.lorvedorTofApi.readRegister("254: Status2"); }
+                try { regStatus2 = this.lorvedorTofApi_.readRegister("254: Status2"); }
                 catch (Exception e) { errorStatus2 = e.Message; }
 
                 //Sensor (LVDS) temperature
@@ -821,14 +817,14 @@ namespace Lorvedor.Plugins
 
             try
             {
-                if (!this.lorvedorTofApi.isConnected)
+                if (!this.lorvedorTofApi_.isConnected)
                 {
                     MessageBox.Show("Not connected!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
                 }
 
                 // times must hold at least one entry, because times[0] is read below.
-                uint[] times = Evk7512xConfigurationHelper.getIntegrationTimes(this.lorvedorTofApi);
+                uint[] times = Evk7512xConfigurationHelper.getIntegrationTimes(this.lorvedorTofApi_);
                 bool different = false;
                 // Differing times are shown space-separated. That text does not parse as one uint
                 // in Set, so it must be replaced by a single value before writing.
@@ -851,7 +847,7 @@ namespace Lorvedor.Plugins
 
             try
             {
-                if (!this.lorvedorTofApi.isConnected)
+                if (!this.lorvedorTofApi_.isConnected)
                 {
                     MessageBox.Show("Not connected!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
@@ -863,7 +859,7 @@ namespace Lorvedor.Plugins
                     MessageBox.Show("Please enter a valid integration time", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
                 }
-                int deviceType = this.lorvedorTofApi.lorvedorTofApiSettings.DeviceType;
+                int deviceType = this.lorvedorTofApi_.settings.DeviceType;
                 // Above 600 µs the value is rejected for Evk7512x and Evk7502x. Other types only
                 // get a note, and the value is still written.
                 if (integrationTime > 600)
@@ -877,7 +873,7 @@ namespace Lorvedor.Plugins
                         MessageBox.Show("(Values above 600µs are not accepted without unlocking them first)", "Note", MessageBoxButton.OK, MessageBoxImage.Information);
                 }
 
-                Evk7512xConfigurationHelper.setIntegrationTime(this.lorvedorTofApi, integrationTime);
+                Evk7512xConfigurationHelper.setIntegrationTime(this.lorvedorTofApi_, integrationTime);
 
                 this.signal("Integration time written");
             }
@@ -894,13 +890,13 @@ namespace Lorvedor.Plugins
 
             try
             {
-                if (!this.lorvedorTofApi.isConnected)
+                if (!this.lorvedorTofApi_.isConnected)
                 {
                     MessageBox.Show("Not connected!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
                 }
 
-                bool continuosMode = Evk7512xConfigurationHelper.getContinuousMode(this.lorvedorTofApi);
+                bool continuosMode = Evk7512xConfigurationHelper.getContinuousMode(this.lorvedorTofApi_);
 
                 // The handler is detached while the selection is set from the device, so a read
                 // never writes back. Every combo below uses the same pattern.
@@ -926,9 +922,9 @@ namespace Lorvedor.Plugins
                 if (this.comboContinuousMode.SelectedItem == null) return;
 
                 // Thrown so the catch both reports it and clears the selection.
-                if (!this.lorvedorTofApi.isConnected) throw new InvalidOperationException("Not connected");
+                if (!this.lorvedorTofApi_.isConnected) throw new InvalidOperationException("Not connected");
 
-                Evk7512xConfigurationHelper.setContinuousMode(this.lorvedorTofApi, this.comboContinuousMode.SelectedIndex == 0);
+                Evk7512xConfigurationHelper.setContinuousMode(this.lorvedorTofApi_, this.comboContinuousMode.SelectedIndex == 0);
 
                 this.signal("Continuous mode written");
             }
@@ -950,13 +946,13 @@ namespace Lorvedor.Plugins
 
             try
             {
-                if (!this.lorvedorTofApi.isConnected)
+                if (!this.lorvedorTofApi_.isConnected)
                 {
                     MessageBox.Show("Not connected!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
                 }
 
-                float frameRate = Evk7512xConfigurationHelper.getFrameRate(this.lorvedorTofApi);
+                float frameRate = Evk7512xConfigurationHelper.getFrameRate(this.lorvedorTofApi_);
 
                 // G4 keeps four significant digits: 29.97003 shows as "29.97".
                 this.tbFrameRate.Text = frameRate.ToString("G4");
@@ -973,7 +969,7 @@ namespace Lorvedor.Plugins
 
             try
             {
-                if (!this.lorvedorTofApi.isConnected)
+                if (!this.lorvedorTofApi_.isConnected)
                 {
                     MessageBox.Show("Not connected!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
@@ -987,7 +983,7 @@ namespace Lorvedor.Plugins
                     return;
                 }
 
-                Evk7512xConfigurationHelper.setFrameRate(this.lorvedorTofApi, fFrameRate);
+                Evk7512xConfigurationHelper.setFrameRate(this.lorvedorTofApi_, fFrameRate);
 
                 this.signal("Frame rate written");
             }
@@ -1001,14 +997,14 @@ namespace Lorvedor.Plugins
 
             try
             {
-                if (!this.lorvedorTofApi.isConnected)
+                if (!this.lorvedorTofApi_.isConnected)
                 {
                     MessageBox.Show("Not connected!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
                 }
 
                 // Read-modify-write keeps Mode0's other fields; only SoftwareTrigger is set.
-                Register r = this.lorvedorTofApi.readRegister(nameof(Reg.Mode0));
+                Register r = this.lorvedorTofApi_.readRegister(nameof(Reg.Mode0));
                 r["SoftwareTrigger"] = 1.0;
                 r.write();
 
@@ -1020,7 +1016,7 @@ namespace Lorvedor.Plugins
 
         private void comboModulationFrequency_DropDownOpened(object sender, EventArgs e)
         {
-            if (!this.lorvedorTofApi.isConnected)
+            if (!this.lorvedorTofApi_.isConnected)
             {
                 MessageBox.Show("Not connected!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 this.comboModulationFrequency.IsDropDownOpen = false;
@@ -1029,7 +1025,7 @@ namespace Lorvedor.Plugins
 
             // The list is rebuilt from the device each time it opens. If the helper returns null,
             // the old items stay.
-            List<Evk7512xConfigurationHelper.ModFreq> mfc = Evk7512xConfigurationHelper.getAllPossibleModulationFrequencies(this.lorvedorTofApi);
+            List<Evk7512xConfigurationHelper.ModFreq> mfc = Evk7512xConfigurationHelper.getAllPossibleModulationFrequencies(this.lorvedorTofApi_);
             if (mfc == null) return;
 
             this.comboModulationFrequency.SelectionChanged -= this.comboModulationFrequency_SelectionChanged;
@@ -1048,7 +1044,7 @@ namespace Lorvedor.Plugins
 
             try
             {
-                if (!this.lorvedorTofApi.isConnected)
+                if (!this.lorvedorTofApi_.isConnected)
                 {
                     MessageBox.Show("Not connected!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
@@ -1056,7 +1052,7 @@ namespace Lorvedor.Plugins
 
                 int rDiv, nDiv;
                 // rDiv and nDiv are only shown in the tooltip.
-                uint modFreq = Evk7512xConfigurationHelper.getModulationFrequency(this.lorvedorTofApi, out rDiv, out nDiv);
+                uint modFreq = Evk7512xConfigurationHelper.getModulationFrequency(this.lorvedorTofApi_, out rDiv, out nDiv);
 
                 this.comboModulationFrequency.SelectionChanged -= this.comboModulationFrequency_SelectionChanged;
                 this.comboModulationFrequency.Items.Clear();
@@ -1079,7 +1075,7 @@ namespace Lorvedor.Plugins
             {
                 if (this.comboModulationFrequency.SelectedItem == null) return;
 
-                if (!this.lorvedorTofApi.isConnected)
+                if (!this.lorvedorTofApi_.isConnected)
                 {
                     MessageBox.Show("Not connected!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     this.comboModulationFrequency.SelectionChanged -= this.comboModulationFrequency_SelectionChanged;
@@ -1101,7 +1097,7 @@ namespace Lorvedor.Plugins
                 }
 
                 int rDiv, nDiv;
-                Evk7512xConfigurationHelper.setModulationFrequency(this.lorvedorTofApi, (uint)(freq * 1e6), out rDiv, out nDiv);
+                Evk7512xConfigurationHelper.setModulationFrequency(this.lorvedorTofApi_, (uint)(freq * 1e6), out rDiv, out nDiv);
                 this.comboModulationFrequency.ToolTip = "rDiv=" + rDiv.ToString() + ", nDiv=" + nDiv.ToString();
 
                 this.signal("Modulation frequency written");
@@ -1123,7 +1119,7 @@ namespace Lorvedor.Plugins
 
             try
             {
-                if (!this.lorvedorTofApi.isConnected)
+                if (!this.lorvedorTofApi_.isConnected)
                 {
                     MessageBox.Show("Not connected!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
@@ -1131,7 +1127,7 @@ namespace Lorvedor.Plugins
 
                 this.tbIlluminationPower.InvalidateVisual(); //HACK: For some reason this needs to be called, otherwise the data binding kills the combobox selection color
 
-                Register illPower = this.lorvedorTofApi.readRegister(nameof(Reg.IllPower));
+                Register illPower = this.lorvedorTofApi_.readRegister(nameof(Reg.IllPower));
                 this.tbIlluminationPower.Text = illPower.firstAndOnlyField.ToString();
 
                 this.signal("Illumination power read");
@@ -1146,7 +1142,7 @@ namespace Lorvedor.Plugins
 
             try
             {
-                if (!this.lorvedorTofApi.isConnected)
+                if (!this.lorvedorTofApi_.isConnected)
                 {
                     MessageBox.Show("Not connected!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
@@ -1166,7 +1162,7 @@ namespace Lorvedor.Plugins
                     return;
                 }
 
-                this.lorvedorTofApi.writeRegister(nameof(Reg.IllPower), power);
+                this.lorvedorTofApi_.writeRegister(nameof(Reg.IllPower), power);
 
                 this.signal("Illumination power written");
             }
@@ -1181,7 +1177,7 @@ namespace Lorvedor.Plugins
 
             try
             {
-                if (!this.lorvedorTofApi.isConnected)
+                if (!this.lorvedorTofApi_.isConnected)
                 {
                     MessageBox.Show("Not connected!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
@@ -1189,7 +1185,7 @@ namespace Lorvedor.Plugins
 
                 // The current value is shown as a single-item list, selected with the handler
                 // detached.
-                Register timClockCurrent = this.lorvedorTofApi.readRegister("TimClockCurrent");
+                Register timClockCurrent = this.lorvedorTofApi_.readRegister("TimClockCurrent");
 
                 this.comboTimClock.SelectionChanged -= this.comboTimClock_SelectionChanged;
                 this.comboTimClock.Items.Clear();
@@ -1205,7 +1201,7 @@ namespace Lorvedor.Plugins
 
         private void comboTimClock_DropDownOpened(object sender, EventArgs e)
         {
-            if (!this.lorvedorTofApi.isConnected)
+            if (!this.lorvedorTofApi_.isConnected)
             {
                 MessageBox.Show("Not connected!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 this.comboTimClock.IsDropDownOpen = false;
@@ -1234,7 +1230,7 @@ namespace Lorvedor.Plugins
             {
                 if (this.comboTimClock.SelectedItem == null) return;
 
-                if (!this.lorvedorTofApi.isConnected)
+                if (!this.lorvedorTofApi_.isConnected)
                 {
                     MessageBox.Show("Not connected!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     this.comboTimClock.SelectionChanged -= this.comboTimClock_SelectionChanged;
@@ -1255,10 +1251,10 @@ namespace Lorvedor.Plugins
 
                 // Returns the number of the frame table to edit, as text used in the register
                 // name, or null. On null nothing is written.
-                string activeFrameTable = Evk7512xConfigurationHelper.copyActiveFrameTable(this.lorvedorTofApi);
+                string activeFrameTable = Evk7512xConfigurationHelper.copyActiveFrameTable(this.lorvedorTofApi_);
                 if (activeFrameTable == null) return;
 
-                Register tLtNMode = this.lorvedorTofApi.readRegister("t" + activeFrameTable + "_mode");
+                Register tLtNMode = this.lorvedorTofApi_.readRegister("t" + activeFrameTable + "_mode");
                 // Clears bits 9..11 of the mode register before the new value is ORed in, so no
                 // bit of the old setting remains.
                 tLtNMode.rawValue = tLtNMode.rawValue & 0xFFFFFFFFFFFFF1FF;
@@ -1272,8 +1268,8 @@ namespace Lorvedor.Plugins
                 // detached, and the exception goes on to the outer message box.
                 try
                 {
-                    Evk7512xConfigurationHelper.switchTable(this.lorvedorTofApi);
-                    this.lorvedorTofApi.writeRegister("TimClock", freq);
+                    Evk7512xConfigurationHelper.switchTable(this.lorvedorTofApi_);
+                    this.lorvedorTofApi_.writeRegister("TimClock", freq);
                 }
                 catch
                 {
@@ -1296,13 +1292,13 @@ namespace Lorvedor.Plugins
 
             try
             {
-                if (!this.lorvedorTofApi.isConnected)
+                if (!this.lorvedorTofApi_.isConnected)
                 {
                     MessageBox.Show("Not connected!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
                 }
 
-                Register mixhVoltage = this.lorvedorTofApi.readRegister("MixhVoltage");
+                Register mixhVoltage = this.lorvedorTofApi_.readRegister("MixhVoltage");
 
                 this.comboMixhVoltage.SelectionChanged -= this.comboMixhVoltage_SelectionChanged;
                 this.comboMixhVoltage.Items.Clear();
@@ -1318,7 +1314,7 @@ namespace Lorvedor.Plugins
 
         private void comboMixhVoltage_DropDownOpened(object sender, EventArgs e)
         {
-            if (!this.lorvedorTofApi.isConnected)
+            if (!this.lorvedorTofApi_.isConnected)
             {
                 MessageBox.Show("Not connected!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 this.comboMixhVoltage.IsDropDownOpen = false;
@@ -1345,7 +1341,7 @@ namespace Lorvedor.Plugins
             {
                 if (this.comboMixhVoltage.SelectedItem == null) return;
 
-                if (!this.lorvedorTofApi.isConnected)
+                if (!this.lorvedorTofApi_.isConnected)
                 {
                     MessageBox.Show("Not connected!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     this.comboMixhVoltage.SelectionChanged -= this.comboMixhVoltage_SelectionChanged;
@@ -1368,8 +1364,8 @@ namespace Lorvedor.Plugins
                 {
                     // MixhVoltage is written only right after CmdEnablePassword. Keep the two
                     // writes together and in this order.
-                    this.lorvedorTofApi.writeRegister(nameof(Reg.CmdEnablePassword), 60231UL);
-                    this.lorvedorTofApi.writeRegister(nameof(Reg.MixhVoltage), voltage);
+                    this.lorvedorTofApi_.writeRegister(nameof(Reg.CmdEnablePassword), 60231UL);
+                    this.lorvedorTofApi_.writeRegister(nameof(Reg.MixhVoltage), voltage);
                     this.signal("MIXH voltage written");
                 }
                 catch
@@ -1390,14 +1386,14 @@ namespace Lorvedor.Plugins
             Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
             try
             {
-                if (!this.lorvedorTofApi.isConnected)
+                if (!this.lorvedorTofApi_.isConnected)
                 {
                     MessageBox.Show("Not connected!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
                 }
 
-                string copyFrameTable = Evk7512xConfigurationHelper.getFrameTableInd(this.lorvedorTofApi, true);
-                Register tLtNSettings = this.lorvedorTofApi.readRegister("t" + copyFrameTable + "_settings");
+                string copyFrameTable = Evk7512xConfigurationHelper.getFrameTableInd(this.lorvedorTofApi_, true);
+                Register tLtNSettings = this.lorvedorTofApi_.readRegister("t" + copyFrameTable + "_settings");
 
                 this.comboFlipMirror.SelectionChanged -= this.comboFlipMirror_SelectionChanged;
                 // Bits 6..7 give the index, matching the item order Normal, Flip, Mirror, Flip and
@@ -1418,7 +1414,7 @@ namespace Lorvedor.Plugins
             {
                 if (this.comboFlipMirror.SelectedItem == null) return;
 
-                if (!this.lorvedorTofApi.isConnected)
+                if (!this.lorvedorTofApi_.isConnected)
                 {
                     MessageBox.Show("Not connected!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     this.comboFlipMirror.SelectionChanged -= this.comboFlipMirror_SelectionChanged;
@@ -1427,7 +1423,7 @@ namespace Lorvedor.Plugins
                     return;
                 }
 
-                string copyFrameTable = Evk7512xConfigurationHelper.copyActiveFrameTable(this.lorvedorTofApi);
+                string copyFrameTable = Evk7512xConfigurationHelper.copyActiveFrameTable(this.lorvedorTofApi_);
                 if (copyFrameTable == null)
                 {
                     this.comboFlipMirror.SelectionChanged -= this.comboFlipMirror_SelectionChanged;
@@ -1443,15 +1439,15 @@ namespace Lorvedor.Plugins
                     // The new value starts from the other table's register, and only the
                     // flip/mirror bits are replaced before it is written into the table returned
                     // above. switchTable comes after the write.
-                    Register otherTLtNSettings = this.lorvedorTofApi.readRegister("t" + otherFrameTable + "_settings");
-                    Register tLtNSettings = this.lorvedorTofApi.newRegister("t" + copyFrameTable + "_settings");
+                    Register otherTLtNSettings = this.lorvedorTofApi_.readRegister("t" + otherFrameTable + "_settings");
+                    Register tLtNSettings = this.lorvedorTofApi_.newRegister("t" + copyFrameTable + "_settings");
                     // Mask clears bits 6 and 7.
                     tLtNSettings.rawValue = otherTLtNSettings.rawValue & 0xFFFFFFFFFFFFFF3F;
                     // Leading zeros do not make a C# literal octal, so this is decimal 192 = 0xC0,
                     // the two flip/mirror bits. Index 3 gives 3 << 6 = 192.
                     tLtNSettings.rawValue = tLtNSettings.rawValue | (uint)((this.comboFlipMirror.SelectedIndex << 6) & 000000000000000192);
                     tLtNSettings.write();
-                    Evk7512xConfigurationHelper.switchTable(this.lorvedorTofApi);
+                    Evk7512xConfigurationHelper.switchTable(this.lorvedorTofApi_);
                 }
                 catch
                 {
@@ -1473,14 +1469,14 @@ namespace Lorvedor.Plugins
             Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
             try
             {
-                if (!this.lorvedorTofApi.isConnected)
+                if (!this.lorvedorTofApi_.isConnected)
                 {
                     MessageBox.Show("Not connected!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
                 }
 
-                string copyFrameTable = Evk7512xConfigurationHelper.getFrameTableInd(this.lorvedorTofApi, true);
-                Register tLtNRoiStart = this.lorvedorTofApi.readRegister("t" + copyFrameTable + "_roi_start");
+                string copyFrameTable = Evk7512xConfigurationHelper.getFrameTableInd(this.lorvedorTofApi_, true);
+                Register tLtNRoiStart = this.lorvedorTofApi_.readRegister("t" + copyFrameTable + "_roi_start");
 
                 // X start is stored in the low byte in units of 16 pixels: a raw 5 shows 80.
                 this.tbRoiStartX.Text = ((tLtNRoiStart.rawValue & 0xFF) * 16).ToString();
@@ -1496,7 +1492,7 @@ namespace Lorvedor.Plugins
             Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
             try
             {
-                if (!this.lorvedorTofApi.isConnected)
+                if (!this.lorvedorTofApi_.isConnected)
                 {
                     MessageBox.Show("Not connected!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
@@ -1519,18 +1515,18 @@ namespace Lorvedor.Plugins
 
                 intTBRValue = (ushort)(intTBRValue / 16);
 
-                string copyFrameTable = Evk7512xConfigurationHelper.copyActiveFrameTable(this.lorvedorTofApi);
+                string copyFrameTable = Evk7512xConfigurationHelper.copyActiveFrameTable(this.lorvedorTofApi_);
                 string otherFrameTable = (1 - (int.Parse(copyFrameTable) - 1) + 1).ToString();
 
-                Register otherTLtNRoiStart = this.lorvedorTofApi.readRegister("t" + otherFrameTable + "_roi_start");
-                Register tLtNRoiStart = this.lorvedorTofApi.newRegister("t" + copyFrameTable + "_roi_start");
+                Register otherTLtNRoiStart = this.lorvedorTofApi_.readRegister("t" + otherFrameTable + "_roi_start");
+                Register tLtNRoiStart = this.lorvedorTofApi_.newRegister("t" + copyFrameTable + "_roi_start");
                 // Keeps Y start in bits 8..15 from the other table and replaces only the low X
                 // byte.
                 tLtNRoiStart.rawValue = otherTLtNRoiStart.rawValue & 0xFFFFFFFFFFFFFF00;
                 tLtNRoiStart.rawValue = tLtNRoiStart.rawValue | intTBRValue;
                 tLtNRoiStart.write();
 
-                Evk7512xConfigurationHelper.switchTable(this.lorvedorTofApi);
+                Evk7512xConfigurationHelper.switchTable(this.lorvedorTofApi_);
 
                 this.signal("ROI X start written");
             }
@@ -1544,14 +1540,14 @@ namespace Lorvedor.Plugins
             Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
             try
             {
-                if (!this.lorvedorTofApi.isConnected)
+                if (!this.lorvedorTofApi_.isConnected)
                 {
                     MessageBox.Show("Not connected!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
                 }
 
-                string copyFrameTable = Evk7512xConfigurationHelper.getFrameTableInd(this.lorvedorTofApi, true);
-                Register tLtNRoiStart = this.lorvedorTofApi.readRegister("t" + copyFrameTable + "_roi_start");
+                string copyFrameTable = Evk7512xConfigurationHelper.getFrameTableInd(this.lorvedorTofApi_, true);
+                Register tLtNRoiStart = this.lorvedorTofApi_.readRegister("t" + copyFrameTable + "_roi_start");
 
                 // Y start sits in bits 8..15 and is shown unscaled.
                 this.tbRoiStartY.Text = ((tLtNRoiStart.rawValue >> 8) & 255).ToString();
@@ -1567,7 +1563,7 @@ namespace Lorvedor.Plugins
             Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
             try
             {
-                if (!this.lorvedorTofApi.isConnected)
+                if (!this.lorvedorTofApi_.isConnected)
                 {
                     MessageBox.Show("Not connected!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
@@ -1587,17 +1583,17 @@ namespace Lorvedor.Plugins
                     return;
                 }
 
-                string copyFrameTable = Evk7512xConfigurationHelper.copyActiveFrameTable(this.lorvedorTofApi);
+                string copyFrameTable = Evk7512xConfigurationHelper.copyActiveFrameTable(this.lorvedorTofApi_);
                 string otherFrameTable = (1 - (int.Parse(copyFrameTable) - 1) + 1).ToString();
 
-                Register otherTLtNRoiStart = this.lorvedorTofApi.readRegister("t" + otherFrameTable + "_roi_start");
-                Register tLtNRoiStart = this.lorvedorTofApi.newRegister("t" + copyFrameTable + "_roi_start");
+                Register otherTLtNRoiStart = this.lorvedorTofApi_.readRegister("t" + otherFrameTable + "_roi_start");
+                Register tLtNRoiStart = this.lorvedorTofApi_.newRegister("t" + copyFrameTable + "_roi_start");
                 tLtNRoiStart.rawValue = otherTLtNRoiStart.rawValue & 0xFFFFFFFFFFFF00FF;
                 // 240 << 8 = 0xF000, which still fits the ushort cast.
                 tLtNRoiStart.rawValue = tLtNRoiStart.rawValue | (ushort)(intTBRValue << 8);
                 tLtNRoiStart.write();
 
-                Evk7512xConfigurationHelper.switchTable(this.lorvedorTofApi);
+                Evk7512xConfigurationHelper.switchTable(this.lorvedorTofApi_);
 
                 this.signal("ROI Y start written");
             }
@@ -1611,14 +1607,14 @@ namespace Lorvedor.Plugins
             Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
             try
             {
-                if (!this.lorvedorTofApi.isConnected)
+                if (!this.lorvedorTofApi_.isConnected)
                 {
                     MessageBox.Show("Not connected!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
                 }
 
-                string copyFrameTable = Evk7512xConfigurationHelper.getFrameTableInd(this.lorvedorTofApi, true);
-                Register tLtNRoiSize = this.lorvedorTofApi.readRegister("t" + copyFrameTable + "_roi_size");
+                string copyFrameTable = Evk7512xConfigurationHelper.getFrameTableInd(this.lorvedorTofApi_, true);
+                Register tLtNRoiSize = this.lorvedorTofApi_.readRegister("t" + copyFrameTable + "_roi_size");
 
                 // Same layout as ROI start: low byte, units of 16 pixels.
                 this.tbRoiSizeX.Text = ((tLtNRoiSize.rawValue & 0xFF) * 16).ToString();
@@ -1634,7 +1630,7 @@ namespace Lorvedor.Plugins
             Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
             try
             {
-                if (!this.lorvedorTofApi.isConnected)
+                if (!this.lorvedorTofApi_.isConnected)
                 {
                     MessageBox.Show("Not connected!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
@@ -1657,17 +1653,17 @@ namespace Lorvedor.Plugins
 
                 intTBRValue = (ushort)(intTBRValue / 16);
 
-                string copyFrameTable = Evk7512xConfigurationHelper.copyActiveFrameTable(this.lorvedorTofApi);
+                string copyFrameTable = Evk7512xConfigurationHelper.copyActiveFrameTable(this.lorvedorTofApi_);
                 if (copyFrameTable == null) return;
                 string otherFrameTable = (1 - (int.Parse(copyFrameTable) - 1) + 1).ToString();
 
-                Register otherTLtNRoiSize = this.lorvedorTofApi.readRegister("t" + otherFrameTable + "_roi_size");
-                Register tLtNRoiSize = this.lorvedorTofApi.newRegister("t" + copyFrameTable + "_roi_size");
+                Register otherTLtNRoiSize = this.lorvedorTofApi_.readRegister("t" + otherFrameTable + "_roi_size");
+                Register tLtNRoiSize = this.lorvedorTofApi_.newRegister("t" + copyFrameTable + "_roi_size");
                 tLtNRoiSize.rawValue = otherTLtNRoiSize.rawValue & 0xFFFFFFFFFFFFFF00;
                 tLtNRoiSize.rawValue = tLtNRoiSize.rawValue | intTBRValue;
                 tLtNRoiSize.write();
 
-                Evk7512xConfigurationHelper.switchTable(this.lorvedorTofApi);
+                Evk7512xConfigurationHelper.switchTable(this.lorvedorTofApi_);
 
                 this.signal("ROI X size written");
             }
@@ -1681,14 +1677,14 @@ namespace Lorvedor.Plugins
             Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
             try
             {
-                if (!this.lorvedorTofApi.isConnected)
+                if (!this.lorvedorTofApi_.isConnected)
                 {
                     MessageBox.Show("Not connected!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
                 }
 
-                string copyFrameTable = Evk7512xConfigurationHelper.getFrameTableInd(this.lorvedorTofApi, true);
-                Register tLtNRoiSize = this.lorvedorTofApi.readRegister("t" + copyFrameTable + "_roi_size");
+                string copyFrameTable = Evk7512xConfigurationHelper.getFrameTableInd(this.lorvedorTofApi_, true);
+                Register tLtNRoiSize = this.lorvedorTofApi_.readRegister("t" + copyFrameTable + "_roi_size");
 
                 // Y size sits in bits 8..15, unscaled.
                 this.tbRoiSizeY.Text = ((tLtNRoiSize.rawValue >> 8) & 255).ToString();
@@ -1704,7 +1700,7 @@ namespace Lorvedor.Plugins
             Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
             try
             {
-                if (!this.lorvedorTofApi.isConnected)
+                if (!this.lorvedorTofApi_.isConnected)
                 {
                     MessageBox.Show("Not connected!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
@@ -1719,21 +1715,21 @@ namespace Lorvedor.Plugins
 
                 if (intTBRValue < 2 || intTBRValue > 240)
                 {
-                    MessageBox.Show("Value not within 0 and 240!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    MessageBox.Show("Value not within 2 and 240!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
                 }
 
-                string copyFrameTable = Evk7512xConfigurationHelper.copyActiveFrameTable(this.lorvedorTofApi);
+                string copyFrameTable = Evk7512xConfigurationHelper.copyActiveFrameTable(this.lorvedorTofApi_);
                 if (copyFrameTable == null) return;
                 string otherFrameTable = (1 - (int.Parse(copyFrameTable) - 1) + 1).ToString();
 
-                Register otherTLtNRoiSize = this.lorvedorTofApi.readRegister("t" + otherFrameTable + "_roi_size");
-                Register tLtNRoiSize = this.lorvedorTofApi.newRegister("t" + copyFrameTable + "_roi_size");
+                Register otherTLtNRoiSize = this.lorvedorTofApi_.readRegister("t" + otherFrameTable + "_roi_size");
+                Register tLtNRoiSize = this.lorvedorTofApi_.newRegister("t" + copyFrameTable + "_roi_size");
                 tLtNRoiSize.rawValue = otherTLtNRoiSize.rawValue & 0xFFFFFFFFFFFF00FF;
                 tLtNRoiSize.rawValue = tLtNRoiSize.rawValue | (ushort)(intTBRValue << 8);
                 tLtNRoiSize.write();
 
-                Evk7512xConfigurationHelper.switchTable(this.lorvedorTofApi);
+                Evk7512xConfigurationHelper.switchTable(this.lorvedorTofApi_);
 
                 this.signal("ROI Y size written");
             }
@@ -1747,14 +1743,14 @@ namespace Lorvedor.Plugins
             Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
             try
             {
-                if (!this.lorvedorTofApi.isConnected)
+                if (!this.lorvedorTofApi_.isConnected)
                 {
                     MessageBox.Show("Not connected!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
                 }
 
-                string copyFrameTable = Evk7512xConfigurationHelper.getFrameTableInd(this.lorvedorTofApi, true);
-                Register tLtNUpperLimit = this.lorvedorTofApi.readRegister("t" + copyFrameTable + "_upper_limit");
+                string copyFrameTable = Evk7512xConfigurationHelper.getFrameTableInd(this.lorvedorTofApi_, true);
+                Register tLtNUpperLimit = this.lorvedorTofApi_.readRegister("t" + copyFrameTable + "_upper_limit");
 
                 // The whole register is shown raw.
                 this.tbStatisticsLimitUpper.Text = tLtNUpperLimit.rawValue.ToString();
@@ -1770,7 +1766,7 @@ namespace Lorvedor.Plugins
             Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
             try
             {
-                if (!this.lorvedorTofApi.isConnected)
+                if (!this.lorvedorTofApi_.isConnected)
                 {
                     MessageBox.Show("Not connected!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
@@ -1790,15 +1786,15 @@ namespace Lorvedor.Plugins
                     return;
                 }
 
-                string copyFrameTable = Evk7512xConfigurationHelper.copyActiveFrameTable(this.lorvedorTofApi);
+                string copyFrameTable = Evk7512xConfigurationHelper.copyActiveFrameTable(this.lorvedorTofApi_);
                 if (copyFrameTable == null) return;
                 string otherFrameTable = (1 - (int.Parse(copyFrameTable) - 1) + 1).ToString();
 
                 // The limit fills the whole register, so it is written directly without merging
                 // from the other table.
-                this.lorvedorTofApi.writeRegister("t" + copyFrameTable + "_upper_limit", (ulong)intTBRValue);
+                this.lorvedorTofApi_.writeRegister("t" + copyFrameTable + "_upper_limit", (ulong)intTBRValue);
 
-                Evk7512xConfigurationHelper.switchTable(this.lorvedorTofApi);
+                Evk7512xConfigurationHelper.switchTable(this.lorvedorTofApi_);
 
                 this.signal("Statistics upper limit written");
             }
@@ -1812,14 +1808,14 @@ namespace Lorvedor.Plugins
             Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
             try
             {
-                if (!this.lorvedorTofApi.isConnected)
+                if (!this.lorvedorTofApi_.isConnected)
                 {
                     MessageBox.Show("Not connected!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
                 }
 
-                string copyFrameTable = Evk7512xConfigurationHelper.getFrameTableInd(this.lorvedorTofApi, true);
-                Register tLtNLowerLimit = this.lorvedorTofApi.readRegister("t" + copyFrameTable + "_lower_limit");
+                string copyFrameTable = Evk7512xConfigurationHelper.getFrameTableInd(this.lorvedorTofApi_, true);
+                Register tLtNLowerLimit = this.lorvedorTofApi_.readRegister("t" + copyFrameTable + "_lower_limit");
 
                 this.tbStatisticsLimitLower.Text = tLtNLowerLimit.rawValue.ToString();
 
@@ -1834,7 +1830,7 @@ namespace Lorvedor.Plugins
             Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
             try
             {
-                if (!this.lorvedorTofApi.isConnected)
+                if (!this.lorvedorTofApi_.isConnected)
                 {
                     MessageBox.Show("Not connected!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
@@ -1853,13 +1849,13 @@ namespace Lorvedor.Plugins
                     return;
                 }
 
-                string copyFrameTable = Evk7512xConfigurationHelper.copyActiveFrameTable(this.lorvedorTofApi);
+                string copyFrameTable = Evk7512xConfigurationHelper.copyActiveFrameTable(this.lorvedorTofApi_);
                 if (copyFrameTable == null) return;
                 string otherFrameTable = (1 - (int.Parse(copyFrameTable) - 1) + 1).ToString();
 
-                this.lorvedorTofApi.writeRegister("t" + copyFrameTable + "_lower_limit", (ulong)intTBRValue);
+                this.lorvedorTofApi_.writeRegister("t" + copyFrameTable + "_lower_limit", (ulong)intTBRValue);
 
-                Evk7512xConfigurationHelper.switchTable(this.lorvedorTofApi);
+                Evk7512xConfigurationHelper.switchTable(this.lorvedorTofApi_);
 
                 this.signal("Statistics lower limit written");
             }
@@ -1929,14 +1925,14 @@ namespace Lorvedor.Plugins
             Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
             try
             {
-                if (!this.lorvedorTofApi.isConnected)
+                if (!this.lorvedorTofApi_.isConnected)
                 {
                     MessageBox.Show("Not connected!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
                 }
 
-                string copyFrameTable = Evk7512xConfigurationHelper.getFrameTableInd(this.lorvedorTofApi, true);
-                Register tLtNSettings = this.lorvedorTofApi.readRegister("t" + copyFrameTable + "_settings");
+                string copyFrameTable = Evk7512xConfigurationHelper.getFrameTableInd(this.lorvedorTofApi_, true);
+                Register tLtNSettings = this.lorvedorTofApi_.readRegister("t" + copyFrameTable + "_settings");
 
                 this.comboMetadata2.SelectionChanged -= this.comboMetadata2_SelectionChanged;
                 // Bit 11 of the settings register. 0 selects "Off" and 1 selects "On".
@@ -1956,20 +1952,20 @@ namespace Lorvedor.Plugins
             {
                 if (this.comboMetadata2.SelectedItem == null) return;
 
-                if (!this.lorvedorTofApi.isConnected) throw new InvalidOperationException("Not connected");
+                if (!this.lorvedorTofApi_.isConnected) throw new InvalidOperationException("Not connected");
 
-                string copyFrameTable = Evk7512xConfigurationHelper.copyActiveFrameTable(this.lorvedorTofApi);
+                string copyFrameTable = Evk7512xConfigurationHelper.copyActiveFrameTable(this.lorvedorTofApi_);
                 string otherFrameTable = (1 - (int.Parse(copyFrameTable) - 1) + 1).ToString();
-                Register otherTLtNSettings = this.lorvedorTofApi.readRegister("t" + otherFrameTable + "_settings");
+                Register otherTLtNSettings = this.lorvedorTofApi_.readRegister("t" + otherFrameTable + "_settings");
 
-                Register tLtNSettings = this.lorvedorTofApi.newRegister("t" + copyFrameTable + "_settings");
+                Register tLtNSettings = this.lorvedorTofApi_.newRegister("t" + copyFrameTable + "_settings");
                 // Clears bit 11 in a copy of the other table's settings.
                 tLtNSettings.rawValue = otherTLtNSettings.rawValue & 0xFFFFFFFFFFFFF7FF;
                 // Decimal 2048 equals 1 << 11, so only bit 11 can be set.
                 tLtNSettings.rawValue = tLtNSettings.rawValue | (uint)((this.comboMetadata2.SelectedIndex << 11) & 000000000000002048);
                 tLtNSettings.write();
 
-                Evk7512xConfigurationHelper.switchTable(this.lorvedorTofApi);
+                Evk7512xConfigurationHelper.switchTable(this.lorvedorTofApi_);
 
                 this.signal("MetaData2 written");
             }
@@ -1987,19 +1983,19 @@ namespace Lorvedor.Plugins
         {
             // Runs only for Evk7512x with SequentialNr from 30001 to 59998; otherwise the click
             // does nothing.
-            if (this.lorvedorTofApi.lorvedorTofApiSettings.DeviceType == (int)CaptureBoardDeviceType.Evk7512x && this.lorvedorTofApi.lorvedorTofApiSettings.SequentialNr > 30000 && this.lorvedorTofApi.lorvedorTofApiSettings.SequentialNr < 59999)
+            if (this.lorvedorTofApi_.settings.DeviceType == (int)CaptureBoardDeviceType.Evk7512x && this.lorvedorTofApi_.settings.SequentialNr > 30000 && this.lorvedorTofApi_.settings.SequentialNr < 59999)
             {
                 this.comboGainModeOld.SelectedItem = null;
                 Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
                 try
                 {
-                    if (!this.lorvedorTofApi.isConnected)
+                    if (!this.lorvedorTofApi_.isConnected)
                     {
                         MessageBox.Show("Not connected!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                         return;
                     }
 
-                    Register bxLatch = this.lorvedorTofApi.readRegister("BX_LATCH");
+                    Register bxLatch = this.lorvedorTofApi_.readRegister("BX_LATCH");
 
                     this.comboGainModeOld.SelectionChanged -= this.comboGainModeOld_SelectionChanged;
                     // Gain mode is in bits 2..3: raw 0x8 gives index 2.
@@ -2020,21 +2016,21 @@ namespace Lorvedor.Plugins
             {
                 if (this.comboGainModeOld.SelectedItem == null) return;
 
-                if (!this.lorvedorTofApi.isConnected) throw new InvalidOperationException("Not connected");
+                if (!this.lorvedorTofApi_.isConnected) throw new InvalidOperationException("Not connected");
 
                 // Answering No throws, so the catch shows "User aborted" and clears the selection
                 // without writing.
                 if (MessageBox.Show("Changing the gain mode stores the current TofCC configuration into NV-memory. Continue?", "Information", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.No)
                     throw new Exception("User aborted");
 
-                Register bxLatch = this.lorvedorTofApi.readRegister("bx_latch");
+                Register bxLatch = this.lorvedorTofApi_.readRegister("bx_latch");
                 // Clears bits 2..3 before the new index is ORed in; index 3 sets 0xC.
                 bxLatch.rawValue = bxLatch.rawValue & 0xFFFFFFFFFFFFFFF3;
                 bxLatch.rawValue = bxLatch.rawValue | ((ulong)this.comboGainModeOld.SelectedIndex << 2);
                 bxLatch.write();
                 // The reset follows the write; the prompt above warns that it stores the TofCC
                 // configuration.
-                Evk7512xConfigurationHelper.resetTofCc(this.lorvedorTofApi);
+                Evk7512xConfigurationHelper.resetTofCc(this.lorvedorTofApi_);
 
                 this.signal("Gain mode written");
             }
@@ -2051,17 +2047,17 @@ namespace Lorvedor.Plugins
         private void bttnGetGainMode_Click(object sender, RoutedEventArgs e)
         {
             // Runs only for Evk7502x; otherwise the click does nothing.
-            if (this.lorvedorTofApi.lorvedorTofApiSettings.DeviceType == (int)CaptureBoardDeviceType.Evk7502x)
+            if (this.lorvedorTofApi_.settings.DeviceType == (int)CaptureBoardDeviceType.Evk7502x)
             {
                 this.comboGainMode.SelectedItem = null;
                 Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
                 try
                 {
-                    if (!this.lorvedorTofApi.isConnected)
+                    if (!this.lorvedorTofApi_.isConnected)
                         throw new InvalidOperationException("Not connected");
 
-                    string copyFrameTable = Evk7512xConfigurationHelper.getFrameTableInd(this.lorvedorTofApi, true);
-                    Register tLtNBxLatch = this.lorvedorTofApi.readRegister("t" + copyFrameTable + "_bx_latch");
+                    string copyFrameTable = Evk7512xConfigurationHelper.getFrameTableInd(this.lorvedorTofApi_, true);
+                    Register tLtNBxLatch = this.lorvedorTofApi_.readRegister("t" + copyFrameTable + "_bx_latch");
 
                     this.comboGainMode.SelectionChanged -= this.comboGainMode_SelectionChanged;
                     // Same bits 2..3, read from the table's own bx_latch register.
@@ -2082,24 +2078,24 @@ namespace Lorvedor.Plugins
             {
                 if (this.comboGainMode.SelectedItem == null) return;
 
-                if (!this.lorvedorTofApi.isConnected)
+                if (!this.lorvedorTofApi_.isConnected)
                     throw new InvalidOperationException("Not connected");
 
                 if (MessageBox.Show("Changing the gain mode stores the current TofCC configuration into NV-memory. Continue?", "Information", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.No)
                     throw new Exception("User aborted");
 
-                string copyFrameTable = Evk7512xConfigurationHelper.copyActiveFrameTable(this.lorvedorTofApi);
+                string copyFrameTable = Evk7512xConfigurationHelper.copyActiveFrameTable(this.lorvedorTofApi_);
                 string otherFrameTable = (1 - (int.Parse(copyFrameTable) - 1) + 1).ToString();
 
                 // Unlike the other table edits, this reads the table returned above, not the other
                 // table.
-                Register tLtNBxLatch = this.lorvedorTofApi.readRegister("t" + copyFrameTable + "_bx_latch");
+                Register tLtNBxLatch = this.lorvedorTofApi_.readRegister("t" + copyFrameTable + "_bx_latch");
                 tLtNBxLatch.rawValue = tLtNBxLatch.rawValue & 0xFFFFFFFFFFFFFFF3;
                 tLtNBxLatch.rawValue = tLtNBxLatch.rawValue | ((ulong)this.comboGainMode.SelectedIndex << 2);
                 tLtNBxLatch.write();
                 // The table write comes first, then the switch, then the TofCC reset.
-                Evk7512xConfigurationHelper.switchTable(this.lorvedorTofApi);
-                Evk7512xConfigurationHelper.resetTofCc(this.lorvedorTofApi);
+                Evk7512xConfigurationHelper.switchTable(this.lorvedorTofApi_);
+                Evk7512xConfigurationHelper.resetTofCc(this.lorvedorTofApi_);
 
                 this.signal("Gain mode written");
             }
@@ -2119,11 +2115,11 @@ namespace Lorvedor.Plugins
             Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
             try
             {
-                if (!this.lorvedorTofApi.isConnected)
+                if (!this.lorvedorTofApi_.isConnected)
                     throw new InvalidOperationException("Not connected");
 
-                string copyFrameTable = Evk7512xConfigurationHelper.getFrameTableInd(this.lorvedorTofApi, true);
-                Register tLtNSettings = this.lorvedorTofApi.readRegister("t" + copyFrameTable + "_settings");
+                string copyFrameTable = Evk7512xConfigurationHelper.getFrameTableInd(this.lorvedorTofApi_, true);
+                Register tLtNSettings = this.lorvedorTofApi_.readRegister("t" + copyFrameTable + "_settings");
 
                 this.comboBinning.SelectionChanged -= this.comboBinning_SelectionChanged;
                 // nameof yields just "binning", so the same field name works for whichever table
@@ -2144,17 +2140,17 @@ namespace Lorvedor.Plugins
             {
                 if (this.comboBinning.SelectedItem == null) return;
 
-                if (!this.lorvedorTofApi.isConnected)
+                if (!this.lorvedorTofApi_.isConnected)
                     throw new InvalidOperationException("Not connected");
 
-                string copyFrameTable = Evk7512xConfigurationHelper.copyActiveFrameTable(this.lorvedorTofApi);
+                string copyFrameTable = Evk7512xConfigurationHelper.copyActiveFrameTable(this.lorvedorTofApi_);
                 string otherFrameTable = (1 - (int.Parse(copyFrameTable) - 1) + 1).ToString();
 
-                Register tLtNSettings = this.lorvedorTofApi.readRegister("t" + copyFrameTable + "_settings");
+                Register tLtNSettings = this.lorvedorTofApi_.readRegister("t" + copyFrameTable + "_settings");
                 // Read-modify-write on the same table's register keeps its other fields.
                 tLtNSettings[nameof(Reg.t1_settings.binning)] = this.comboBinning.SelectedIndex;
                 tLtNSettings.write();
-                Evk7512xConfigurationHelper.switchTable(this.lorvedorTofApi);
+                Evk7512xConfigurationHelper.switchTable(this.lorvedorTofApi_);
 
                 this.signal("Binning written");
             }
@@ -2173,10 +2169,10 @@ namespace Lorvedor.Plugins
             Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
             try
             {
-                if (!this.lorvedorTofApi.isConnected)
+                if (!this.lorvedorTofApi_.isConnected)
                     throw new InvalidOperationException("Not connected");
 
-                Register mode0 = this.lorvedorTofApi.readRegister("Mode0");
+                Register mode0 = this.lorvedorTofApi_.readRegister("Mode0");
                 // Sets bit 6 of Mode0 and keeps the other bits from the read.
                 mode0.rawValue |= 1 << 6;
                 mode0.write();
@@ -2202,13 +2198,13 @@ namespace Lorvedor.Plugins
             Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
             try
             {
-                if (!this.lorvedorTofApi.isConnected)
+                if (!this.lorvedorTofApi_.isConnected)
                     throw new InvalidOperationException("Not connected");
 
                 if (MessageBox.Show("Resetting stores the current TofCC configuration into NV-memory. Continue?", "Information", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.No)
                     throw new Exception("User aborted");
 
-                Evk7512xConfigurationHelper.resetTofCc(this.lorvedorTofApi);
+                Evk7512xConfigurationHelper.resetTofCc(this.lorvedorTofApi_);
 
                 this.signal("TofCC resetted");
             }
@@ -2233,7 +2229,7 @@ namespace Lorvedor.Plugins
         /// </summary>
         private void combo_DropDownOpened(object sender, EventArgs e)
         {
-            if (!this.lorvedorTofApi.isConnected)
+            if (!this.lorvedorTofApi_.isConnected)
             {
                 MessageBox.Show("Not connected!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 if (sender is System.Windows.Controls.ComboBox) ((System.Windows.Controls.ComboBox)sender).IsDropDownOpen = false;
@@ -2242,7 +2238,7 @@ namespace Lorvedor.Plugins
 
         private void bttnVerticalBandsEnhancement_Click(object sender, RoutedEventArgs e)
         {
-            if (!this.lorvedorTofApi.isConnected)
+            if (!this.lorvedorTofApi_.isConnected)
             {
                 MessageBox.Show("Not connected!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
@@ -2260,7 +2256,7 @@ namespace Lorvedor.Plugins
 
                 try
                 {
-                    this.lorvedorTofApi.writeRegister(nameof(Reg.CalibCommand), (ulong)CalibOpcode.CalibWVE30);
+                    this.lorvedorTofApi_.writeRegister(nameof(Reg.CalibCommand), (ulong)CalibOpcode.CalibWVE30);
 
                     // The timeout counts from just after the command is written.
                     DateTime timeout = DateTime.Now;
@@ -2281,7 +2277,7 @@ namespace Lorvedor.Plugins
                         // until the timeout.
                         try
                         {
-                            Register calibStatus = this.lorvedorTofApi.readRegister(nameof(Reg.CalibStatus));
+                            Register calibStatus = this.lorvedorTofApi_.readRegister(nameof(Reg.CalibStatus));
 
                             // A status above Finished, or equal to Unknown, ends the wait as
                             // failed and shows the raw status value.
@@ -2316,14 +2312,14 @@ namespace Lorvedor.Plugins
 
         private void bttnOptimizeAdcSamplePoint_Click(object sender, RoutedEventArgs e)
         {
-            if (!this.lorvedorTofApi.isConnected)
+            if (!this.lorvedorTofApi_.isConnected)
             {
                 MessageBox.Show("Not connected!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
 
             // getFrameMode must return Ok before the mode is checked.
-            Status result = this.lorvedorTofApi.getFrameMode(out FrameMode frameMode);
+            Status result = this.lorvedorTofApi_.getFrameMode(out FrameMode frameMode);
             if (result != Status.Ok)
             {
                 MessageBox.Show(result.ToString(), "Error", MessageBoxButton.OK, MessageBoxImage.Error);
@@ -2534,17 +2530,17 @@ namespace Lorvedor.Plugins
             try
             {
                 //Store previous delay table setting, and newly set it to 1
-                Register orgDelayFt = this.lorvedorTofApi.readRegister("ADC_DELAY_FT");
+                Register orgDelayFt = this.lorvedorTofApi_.readRegister("ADC_DELAY_FT");
                 // Independent copy used for trial values, so orgDelayFt keeps the original setting
                 // for restoring.
                 Register newDelayFt = new Register(orgDelayFt);
-                Register delayConfig = this.lorvedorTofApi.readRegister("DELAY_CONFIG");
+                Register delayConfig = this.lorvedorTofApi_.readRegister("DELAY_CONFIG");
                 delayConfig["ADC_LATENCY"] = 1;
                 // Written before the TofCC reset below.
                 delayConfig.write();
 
                 //Reset TofCC
-                Evk7512xConfigurationHelper.resetTofCc(this.lorvedorTofApi);
+                Evk7512xConfigurationHelper.resetTofCc(this.lorvedorTofApi_);
 
                 //Step over grey codes and determine the best setting by counting invalid pixels till the number lays in the furthest 20% from the biggest/smallest number found
                 int[] greyCodes = new int[] { 0x00, 0x01, 0x03, 0x02, 0x06, 0x07, 0x05, 0x04, 0x0C, 0x0D, 0x0F, 0x0E, 0x0A, 0x0B, 0x09, 0x08, 0x18, 0x19, 0x1B, 0x1A, 0x1E, 0x1F, 0x1D, 0x1C, 0x14, 0x15, 0x17, 0x16, 0x12, 0x13, 0x11, 0x10 };
@@ -2557,7 +2553,7 @@ namespace Lorvedor.Plugins
                     newDelayFt["PROG_DELAY"] = val;
                     newDelayFt.write();
                     System.Threading.Thread.Sleep(250);
-                    Frame frame = this.lorvedorTofApi.getNextFrame(TimeSpan.FromMilliseconds(1000), null, null);
+                    Frame frame = this.lorvedorTofApi_.getNextFrame(TimeSpan.FromMilliseconds(1000), null, null);
                     // Only the DistAmp channel is kept. If it is not the single remaining channel,
                     // the original delay is restored and the run stops.
                     frame = frame.retainChannel(ChannelId.DistAmp);
@@ -2621,7 +2617,7 @@ namespace Lorvedor.Plugins
                 int greyCodeBest = greyCodes[middle];
 
                 //Do not write to register if there was no succesful optimization, just restore the previous setting
-                if (areaBest.Item2 + areaBest.Item1 < 4)
+                if (areaBest.Item2 - areaBest.Item1 + 1 < 4)
                     orgDelayFt.write();
                 else
                 {
@@ -2639,13 +2635,14 @@ namespace Lorvedor.Plugins
                     if (areas.Count == 0)
                         title = "No good area found !!!";
                     // Checked last so it replaces the "no good area" title when both apply.
-                    if (areaBest.Item2 + areaBest.Item1 < 4)
+                    if (areaBest.Item2 - areaBest.Item1 + 1 < 4)
                         title = "No area wide enough found !!!";
                     GraphSimple graph = new GraphSimple(title, "Grey code index", "Number of invalid pixels");
                     graph.showGraph("", Enumerable.Range(1, greyCodes.Length).Select(x => (double)x).ToArray(), invalidsCount.Select(x => (double)x).ToArray(), "Black");
                     graph.showGraph("Limit", Enumerable.Range(1, greyCodes.Length).Select(x => (double)x).ToArray(), Enumerable.Repeat(limit, greyCodes.Length).ToArray(), "Red");
                     // Vertical marker from the lowest count up to the limit.
-                    graph.showGraph("Best grey code", new double[] { middle, middle }, new double[] { invalidsCount.Min(), limit }, "Blue");
+                    // The series are drawn at index + 1, so the marker is too.
+                    graph.showGraph("Best grey code", new double[] { middle + 1, middle + 1 }, new double[] { invalidsCount.Min(), limit }, "Blue");
                     graph.setMinMaxX(0, 32);
                     Window window = new Window();
                     window.Content = graph;

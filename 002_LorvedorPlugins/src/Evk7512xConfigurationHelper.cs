@@ -1,4 +1,5 @@
-using Lorvedor.LorvedorTofApiExt;
+using LorvedorTofApiExt;
+using LorvedorTofApiExt.Classes;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -477,20 +478,23 @@ namespace Lorvedor.Plugins
                     throw new TimeoutException("Timeout resetting ToF CC");
                 }
                 Thread.Sleep(1000);
-                // A result of 0 means still running and 1 means done. Any exception from the read
-                // or the value check is caught, so polling goes on until 1 is read or the tries
-                // run out.
+                // A result of 0 means still running and 1 means done; any other value ends the
+                // wait with an error. A failed read is ignored, so polling goes on until a value
+                // is read or the tries run out.
+                Register cmdExecResult;
                 try {
-                    Register cmdExecResult = lorvedorTofApi.readRegister("CmdExecResult");
-                    if (cmdExecResult.rawValue == 0x00UL) {
-                        continue;
-                    }
-                    if (cmdExecResult.rawValue != 0x01UL) {
-                        throw new Exception("Invalid value in command exec result register: "+cmdExecResult.rawValue);
-                    }
-                    // Success!
-                    break;
-                } catch {}
+                    cmdExecResult = lorvedorTofApi.readRegister("CmdExecResult");
+                } catch {
+                    continue;
+                }
+                if (cmdExecResult.rawValue == 0x00UL) {
+                    continue;
+                }
+                if (cmdExecResult.rawValue != 0x01UL) {
+                    throw new Exception("Invalid value in command exec result register: "+cmdExecResult.rawValue);
+                }
+                // Success!
+                break;
             }
         }
     }

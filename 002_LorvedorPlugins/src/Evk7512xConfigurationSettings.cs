@@ -1,6 +1,7 @@
 using Lorvedor.PluginFramework;
 using Lorvedor.Settings;
 using Lorvedor.Plugins.Enums;
+using LorvedorTofApiExt;
 using System;
 using System.Windows;
 using System.Windows.Media;
@@ -86,8 +87,53 @@ namespace Lorvedor.Plugins
         /// </summary>
         String metadataText_ = "";
 
-        public Evk7512xConfigurationSettings(IPluginHost pluginHost, string typeName) : base(pluginHost, typeName)
+        public Evk7512xConfigurationSettings(MasterSettings masterSettings, LorvedorTofApiSettings lorvedorTofApiSettings, string typeName)
+            : base(masterSettings, lorvedorTofApiSettings, typeName)
         {
+            collectProperties();
+        }
+
+        /// <summary>
+        /// The window first opens at (1020, 20), 600 wide and 640 high, until saved values replace
+        /// these.
+        /// </summary>
+        SettingPlain<WindowState> windowState_ = new SettingPlain<WindowState>(WindowState.Normal);
+        SettingPlain<double> posX_ = new SettingPlain<double>(1020);
+        SettingPlain<double> posY_ = new SettingPlain<double>(20);
+        SettingPlain<double> width_ = new SettingPlain<double>(600);
+        SettingPlain<double> height_ = new SettingPlain<double>(640);
+        String windowTitle_ = "EVK7512x Configuration";
+
+        [Persistent]
+        public WindowState WindowState { get { return windowState_.targetVal; } set { windowState_.setTarget(value); } }
+        [Validated]
+        public WindowState windowState { get { return windowState_.sourceVal; } set { windowState_.setSource(value); } }
+
+        [Persistent]
+        public double PosX { get { return posX_.targetVal; } set { posX_.setTarget(value); } }
+        [Validated]
+        public double posX { get { return posX_.sourceVal; } set { posX_.setSource(value); } }
+
+        [Persistent]
+        public double PosY { get { return posY_.targetVal; } set { posY_.setTarget(value); } }
+        [Validated]
+        public double posY { get { return posY_.sourceVal; } set { posY_.setSource(value); } }
+
+        [Persistent]
+        public double Width { get { return width_.targetVal; } set { width_.setTarget(value); } }
+        [Validated]
+        public double width { get { return width_.sourceVal; } set { width_.setSource(value); } }
+
+        [Persistent]
+        public double Height { get { return height_.targetVal; } set { height_.setTarget(value); } }
+        [Validated]
+        public double height { get { return height_.sourceVal; } set { height_.setSource(value); } }
+
+        [NotPersistent]
+        public String WindowTitle
+        {
+            get { return windowTitle_; }
+            set { setNotPersistent(ref windowTitle_, value); }
         }
 
         [NotPersistent]

@@ -41,9 +41,9 @@ namespace Lorvedor.Plugins
 	public partial class Visualizer : Plugin, IVisualizer, IRoiBearer, IModuleHost
 	{
 		private PluginMenu menu_ = null;
-		private const int Evk7512x = 12782;
-		private const int Evk75027 = 12799;
-		private const int Evk7512xTofCcBa = 13038;
+		private const int Evk7512x = (int)LorvedorTofApiExt.C.CaptureBoardDeviceType.Evk7512x;
+		private const int Evk75027 = (int)LorvedorTofApiExt.C.CaptureBoardDeviceType.Evk7502x;
+		private const int Evk7512xTofCcBa = (int)LorvedorTofApiExt.C.CaptureBoardDeviceType.Evk7512xTofCcBa;
 		private VisualizerSettings settings 
 		{ 
 			get { return (VisualizerSettings)pluginSettings; }  
@@ -310,13 +310,14 @@ namespace Lorvedor.Plugins
 				case "DeviceType":
 				{
 					int deviceType = (int)value;
+					// The EVK configuration serves the boards it enables itself for.
 					switch (deviceType)
 					{
 						case Evk7512x:
-						case Evk7512xTofCcBa:
+						case Evk75027:
 							settings.MenuItemEvkConfigurationVisibility = Visibility.Visible;
 							break;
-						case Evk75027:
+						case Evk7512xTofCcBa:
 							settings.MenuItemEvkConfigurationVisibility = Visibility.Collapsed;
 							settings.FpsProducedColor = Brushes.White;
 							settings.FpsProducedToolTip = null;
@@ -495,7 +496,8 @@ namespace Lorvedor.Plugins
 			{
 				pluginHost_.masterSettings.programMode = ProgramMode.Roi;
 			}
-			settings.roi.set(startX, startY, endX, endY);
+			// A new object, so the change is raised as "Roi" and saved.
+			settings.roi = new Roi(startX, startY, endX, endY);
 			lock (viewHolders_)
 			{
 
@@ -516,7 +518,7 @@ namespace Lorvedor.Plugins
 			{
 				pluginHost_.masterSettings.programMode = ProgramMode.Roi;
 			}
-			settings.roi.set(roi);
+			settings.roi = roi;
 			lock (viewHolders_)
 			{
 
@@ -597,8 +599,8 @@ namespace Lorvedor.Plugins
 			{
 				stackAnaName.Children.RemoveAt(stackAnaName.Children.Count - 1);
 				stackAnaPos.Children.RemoveAt(stackAnaPos.Children.Count - 1);
-				stackAnaMin.Children.RemoveAt(stackAnaAvg.Children.Count - 1);
-				stackAnaMax.Children.RemoveAt(stackAnaAvg.Children.Count - 1);
+				stackAnaMin.Children.RemoveAt(stackAnaMin.Children.Count - 1);
+				stackAnaMax.Children.RemoveAt(stackAnaMax.Children.Count - 1);
 				stackAnaAvg.Children.RemoveAt(stackAnaAvg.Children.Count - 1);
 				stackAnaStd.Children.RemoveAt(stackAnaStd.Children.Count - 1);
 				stackAnaSmp.Children.RemoveAt(stackAnaSmp.Children.Count - 1);
@@ -1082,9 +1084,9 @@ namespace Lorvedor.Plugins
 			ThreadPool.QueueUserWorkItem(new WaitCallback(delegate(object _)
 			{
 				float offset = settings.distOffset;
-				// A value of -100000 is skipped as unset. The Get button clears the field to
-				// float.MinValue.
-				if (offset == -100000) return;
+				// float.MinValue, which the Get button sets first and which is the default, is
+				// skipped as unset.
+				if (offset == float.MinValue) return;
 				try
 				{
 					lorvedorTofApi_.setGlobalOffset(offset);
