@@ -347,7 +347,7 @@ namespace LorvedorTofApiExt
                     return Status.IllegalOperation;
                 try
                 {
-                    float frameRate = device_ is SimulatedCamera ? (float)new Register(RegisterMap.find("FrameRate"), device_, device_.readRaw(RegisterMap.find("FrameRate").address)).firstAndOnlyField : 0;
+                    float frameRate = device_ is SimulatedCamera ? (float)readRegister("FrameRate").firstAndOnlyField : 0;
                     grabbing_ = new StreamFileWriter(config.filename, settings.DeviceType, settings.Pon, settings.SequentialNr, frameRate);
                 }
                 catch (Exception ex)

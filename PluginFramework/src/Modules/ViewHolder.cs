@@ -147,6 +147,18 @@ namespace Lorvedor.PluginFramework.Modules
             closed_ = true;
         }
 
+        /// <summary>
+        /// The channel index of the stored selection "#index: name", or -1.
+        /// </summary>
+        private int selectedIndex
+        {
+            get
+            {
+                Match m = Regex.Match(settings.channelSelection ?? "", @"^#(\d+)");
+                return m.Success ? int.Parse(m.Groups[1].Value) : -1;
+            }
+        }
+
         private void render()
         {
             Frame frame;
@@ -158,8 +170,7 @@ namespace Lorvedor.PluginFramework.Modules
             if (closed_)
                 return;
             fillChannels(frame);
-            Match m = Regex.Match(settings.channelSelection ?? "", @"^#(\d+)");
-            int index = m.Success ? int.Parse(m.Groups[1].Value) : -1;
+            int index = selectedIndex;
             channel_ = frame != null && index >= 0 && index < frame.channelsCount ? frame.channels[index] : null;
             if (channel_ == null)
             {
@@ -190,9 +201,7 @@ namespace Lorvedor.PluginFramework.Modules
             channels_.Items.Clear();
             foreach (string name in names)
                 channels_.Items.Add(name);
-            Match m = Regex.Match(settings.channelSelection ?? "", @"^#(\d+)");
-            int index = m.Success ? int.Parse(m.Groups[1].Value) : -1;
-            channels_.SelectedIndex = index < names.Count ? index : -1;
+            channels_.SelectedIndex = selectedIndex < names.Count ? selectedIndex : -1;
             fillingChannels_ = false;
         }
 
