@@ -89,15 +89,9 @@ namespace Lorvedor.PluginFramework.Modules
             picture_.MouseLeftButtonUp += picture_MouseLeftButtonUp;
             picture_.MouseLeave += picture_MouseLeave;
 
-            var gradient = new byte[256 * 4];
-            for (int i = 0; i < 256; i++)
-            {
-                uint argb = Pix.paletteColor(ColorPalette.BWR, i / 255.0);
-                gradient[4 * i] = (byte)argb;
-                gradient[4 * i + 1] = (byte)(argb >> 8);
-                gradient[4 * i + 2] = (byte)(argb >> 16);
-                gradient[4 * i + 3] = (byte)(argb >> 24);
-            }
+            // The colour scale is the palette over a row of 256 rising values.
+            var ramp = new Channel(ChannelId.Inv, 256, 1, Unit.None, Enumerable.Range(0, 256).Select(i => (double)i).ToArray(), 0, null);
+            byte[] gradient = ramp.toBgra32(ColorPalette.BWR, new MinMaxRange(0, 255));
             var scale = new Grid();
             scale.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(10) });
             scale.RowDefinitions.Add(new RowDefinition() { Height = GridLength.Auto });

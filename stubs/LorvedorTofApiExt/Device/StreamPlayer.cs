@@ -30,8 +30,6 @@ namespace LorvedorTofApiExt.Device
             settings_.LorvedorStreamAutoPlaybackSpeed = (float)field("LorvedorStreamAutoPlaybackSpeed", "LorvedorStreamAutoPlaybackSpeed");
         }
 
-        public string pon => reader_.pon;
-
         public override void trigger()
         {
             lock (lock_)
