@@ -40,6 +40,9 @@ namespace Lorvedor.Tests
             var master = new MasterSettings();
             master.init(empty);
             var api = new LorvedorTofApiExt.LorvedorTofApiExt(empty);
+            // the main window's frame and queue mode combos list the enum names
+            Assert.Equal("DistAmp", api.settings.ConfigFrameMode);
+            Assert.Equal("DropOldest", api.settings.ConfigQueueMode);
             api.settings.configInterfaceType = InterfaceType.Bltstream;
             api.settings.configBltstreamFilename = "recording.bltstream";
             master.LorvedorTofApiSettings = api.settings;

@@ -74,11 +74,11 @@ namespace LorvedorTofApiExt
         [Persistent] public string ConfigSerialPort { get => configSerialPort_.targetVal; set => configSerialPort_.setTarget(value, nameof(ConfigSerialPort)); }
         [Validated] public string configSerialPort { get => configSerialPort_.sourceVal; set => configSerialPort_.setSource(value, nameof(configSerialPort)); }
 
-        protected SettingEnumString<FrameMode> configFrameMode_ = new SettingEnumString<FrameMode>(FrameMode.DistAmp, FrameMode.DistAmp);
+        protected SettingEnumString<FrameMode> configFrameMode_ = new SettingEnumString<FrameMode>(FrameMode.DistAmp, FrameMode.DistAmp, v => v.ToString());
         [Persistent] public string ConfigFrameMode { get => configFrameMode_.targetVal; set => configFrameMode_.setTarget(value, nameof(ConfigFrameMode)); }
         [Validated] public FrameMode configFrameMode { get => configFrameMode_.sourceVal; set => configFrameMode_.setSource(value, nameof(configFrameMode)); }
 
-        protected SettingEnumString<QueueMode> configQueueMode_ = new SettingEnumString<QueueMode>(QueueMode.DropOldest, QueueMode.DropOldest);
+        protected SettingEnumString<QueueMode> configQueueMode_ = new SettingEnumString<QueueMode>(QueueMode.DropOldest, QueueMode.DropOldest, v => v.ToString());
         [Persistent] public string ConfigQueueMode { get => configQueueMode_.targetVal; set => configQueueMode_.setTarget(value, nameof(ConfigQueueMode)); }
         [Validated] public QueueMode configQueueMode { get => configQueueMode_.sourceVal; set => configQueueMode_.setSource(value, nameof(configQueueMode)); }
 
