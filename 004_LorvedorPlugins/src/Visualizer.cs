@@ -41,9 +41,9 @@ namespace Lorvedor.Plugins
 	public partial class Visualizer : Plugin, IVisualizer, IRoiBearer, IModuleHost
 	{
 		private PluginMenu menu_ = null;
-		private const int Evk7512x = (int)LorvedorTofApiExt.C.CaptureBoardDeviceType.Evk7512x;
-		private const int Evk75027 = (int)LorvedorTofApiExt.C.CaptureBoardDeviceType.Evk7502x;
-		private const int Evk7512xTofCcBa = (int)LorvedorTofApiExt.C.CaptureBoardDeviceType.Evk7512xTofCcBa;
+		private const int Evk7512x = 12782;
+		private const int Evk75027 = 12799;
+		private const int Evk7512xTofCcBa = 13038;
 		private VisualizerSettings settings 
 		{ 
 			get { return (VisualizerSettings)pluginSettings; }  
@@ -310,14 +310,13 @@ namespace Lorvedor.Plugins
 				case "DeviceType":
 				{
 					int deviceType = (int)value;
-					// The EVK configuration serves the boards it enables itself for.
 					switch (deviceType)
 					{
 						case Evk7512x:
-						case Evk75027:
+						case Evk7512xTofCcBa:
 							settings.MenuItemEvkConfigurationVisibility = Visibility.Visible;
 							break;
-						case Evk7512xTofCcBa:
+						case Evk75027:
 							settings.MenuItemEvkConfigurationVisibility = Visibility.Collapsed;
 							settings.FpsProducedColor = Brushes.White;
 							settings.FpsProducedToolTip = null;

@@ -10,8 +10,8 @@ namespace Lorvedor.PluginHosts.Enums
 		/// </summary>
 		public const int NotConnected = -1;
 		public const int Unknown = 0;
-        public const int Evk7512x = (int)LorvedorTofApiExt.C.CaptureBoardDeviceType.Evk7512x; // 12782: Evk75121 or Evk75127 or Evk75125 or Evk75128
-        public const int Evk75027 = (int)LorvedorTofApiExt.C.CaptureBoardDeviceType.Evk7502x; // 12799
-        public const int Evk7512xTofCcBa = (int)LorvedorTofApiExt.C.CaptureBoardDeviceType.Evk7512xTofCcBa; // 13038: Evk75121 or Evk75127 or Evk75125 or Evk75128 in TOF CC (camera combined) mode using BA
+        public const int Evk7512x = 12782; // Evk75121 or Evk75127 or Evk75125 or Evk75128
+        public const int Evk75027 = 12799;
+        public const int Evk7512xTofCcBa = 13038; // Evk75121 or Evk75127 or Evk75125 or Evk75128 in TOF CC (camera combined) mode using BA
     }
 }

@@ -20,7 +20,7 @@ namespace Lorvedor.Plugins.Enums
         /// <summary>
         /// Base Module
         /// </summary>
-        public const int Evk75123 = (int)LorvedorTofApiExt.C.CaptureBoardDeviceType.Evk7512x; // 0x31EE == 12782
+        public const int Evk75123 = 0x31EE; // 12782 ; 0x2EE == 750 (EVK 75123)
 
         #endregion
 
@@ -29,7 +29,7 @@ namespace Lorvedor.Plugins.Enums
         /// <summary>
         /// Base Module
         /// </summary>
-        public const int Evk75027 = (int)LorvedorTofApiExt.C.CaptureBoardDeviceType.Evk7502x; // 0x31FF == 12799
+        public const int Evk75027 = 0x31FF; // 12799
 
         #endregion
 
@@ -39,7 +39,7 @@ namespace Lorvedor.Plugins.Enums
         /// The value is 0x3000 plus 0x2EE. It must stay distinct from every other code here,
         /// including NotConnected and Unknown.
         /// </summary>
-        public const int Evk7512xTofCcBa = (int)LorvedorTofApiExt.C.CaptureBoardDeviceType.Evk7512xTofCcBa;  // 0x32EE == 13038; 0x2EE == 750 (EVK 7512x)
+        public const int Evk7512xTofCcBa = 0x32EE;  // 13038; 0x2EE == 750 (EVK 7512x)
 
         #endregion
     }
