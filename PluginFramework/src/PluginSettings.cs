@@ -12,13 +12,11 @@ namespace Lorvedor.PluginFramework
         public PluginSettings(MasterSettings masterSettings, LorvedorTofApiSettings lorvedorTofApiSettings, string pluginType)
         {
             MasterSettings = masterSettings;
-            LorvedorTofApiSettings = lorvedorTofApiSettings;
             pluginType_ = new SettingStringString(pluginType);
             collectProperties();
         }
 
         public MasterSettings MasterSettings { get; }
-        public LorvedorTofApiSettings LorvedorTofApiSettings { get; }
 
         protected SettingStringString pluginType_;
         [Persistent]

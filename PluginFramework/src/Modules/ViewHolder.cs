@@ -39,9 +39,9 @@ namespace Lorvedor.PluginFramework.Modules
     }
 
     /// <summary>
-    /// A view of one channel of the frames: the picture with a colour scale, the region of
-    /// interest, the rectangle being dragged and the mouse position with its value. Mouse down,
-    /// move and up drive the visualizer's region selection.
+    /// A view of one channel of the frames: the picture, the region of interest, the rectangle
+    /// being dragged and the mouse position with its value. Mouse down, move and up drive the
+    /// visualizer's region selection.
     /// </summary>
     public class ViewHolder : Module
     {
@@ -51,8 +51,6 @@ namespace Lorvedor.PluginFramework.Modules
         private readonly Grid picture_ = new Grid() { Width = 320, Height = 240, Background = Brushes.Black };
         private readonly Image image_ = new Image() { Stretch = Stretch.Fill };
         private readonly Canvas overlay_ = new Canvas() { IsHitTestVisible = false };
-        private readonly TextBlock scaleMin_ = new TextBlock();
-        private readonly TextBlock scaleMax_ = new TextBlock() { HorizontalAlignment = HorizontalAlignment.Right };
         private readonly object frameLock_ = new object();
         private Frame frame_;
         private Channel channel_;
@@ -89,23 +87,9 @@ namespace Lorvedor.PluginFramework.Modules
             picture_.MouseLeftButtonUp += picture_MouseLeftButtonUp;
             picture_.MouseLeave += picture_MouseLeave;
 
-            // The colour scale is the palette over a row of 256 rising values.
-            var ramp = new Channel(ChannelId.Inv, 256, 1, Unit.None, Enumerable.Range(0, 256).Select(i => (double)i).ToArray(), 0, null);
-            byte[] gradient = ramp.toBgra32(ColorPalette.BWR, new MinMaxRange(0, 255));
-            var scale = new Grid();
-            scale.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(10) });
-            scale.RowDefinitions.Add(new RowDefinition() { Height = GridLength.Auto });
-            scale.Children.Add(new Image() { Stretch = Stretch.Fill, Source = BitmapSource.Create(256, 1, 96, 96, PixelFormats.Bgra32, null, gradient, 256 * 4) });
-            Grid.SetRow(scaleMin_, 1);
-            Grid.SetRow(scaleMax_, 1);
-            scale.Children.Add(scaleMin_);
-            scale.Children.Add(scaleMax_);
-
             var layout = new DockPanel();
             DockPanel.SetDock(top, Dock.Top);
-            DockPanel.SetDock(scale, Dock.Bottom);
             layout.Children.Add(top);
-            layout.Children.Add(scale);
             layout.Children.Add(new Viewbox() { Stretch = Stretch.Uniform, Child = picture_ });
 
             var border = new Border() { BorderBrush = Brushes.Gray, Child = layout };
@@ -167,18 +151,13 @@ namespace Lorvedor.PluginFramework.Modules
             int index = selectedIndex;
             channel_ = frame != null && index >= 0 && index < frame.channelsCount ? frame.channels[index] : null;
             if (channel_ == null)
-            {
                 image_.Source = null;
-                scaleMin_.Text = scaleMax_.Text = "";
-            }
             else
             {
                 MinMaxRange range = channel_.initMinMaxRange();
                 picture_.Width = channel_.xRes;
                 picture_.Height = channel_.yRes;
                 image_.Source = BitmapSource.Create(channel_.xRes, channel_.yRes, 96, 96, PixelFormats.Bgra32, null, channel_.toBgra32(ColorPalette.BWR, range), channel_.xRes * 4);
-                scaleMin_.Text = Pix.toString(range.min<double>(), channel_.unit);
-                scaleMax_.Text = Pix.toString(range.max<double>(), channel_.unit);
             }
             drawOverlay();
         }

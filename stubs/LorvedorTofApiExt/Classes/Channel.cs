@@ -92,25 +92,12 @@ namespace LorvedorTofApiExt.Classes
         }
 
         /// <summary>
-        /// A picture of the channel coloured over the range; invalid pixels get invalidColor
-        /// (black when null).
+        /// A picture of the channel coloured over the range; invalid pixels are black (the only
+        /// caller passes no invalidColor).
         /// </summary>
         public Bitmap generateBmp(ColorPalette palette, MinMaxRange range, Color? invalidColor = null)
         {
             byte[] bgra = toBgra32(palette, range);
-            if (invalidColor != null)
-            {
-                for (int i = 0; i < data_.Length; i++)
-                {
-                    if (double.IsNaN(data_[i]))
-                    {
-                        bgra[4 * i] = invalidColor.Value.B;
-                        bgra[4 * i + 1] = invalidColor.Value.G;
-                        bgra[4 * i + 2] = invalidColor.Value.R;
-                        bgra[4 * i + 3] = invalidColor.Value.A;
-                    }
-                }
-            }
             var bmp = new Bitmap(xRes, yRes, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
             System.Drawing.Imaging.BitmapData locked = bmp.LockBits(new Rectangle(0, 0, xRes, yRes), System.Drawing.Imaging.ImageLockMode.WriteOnly, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
             for (int y = 0; y < yRes; y++)
