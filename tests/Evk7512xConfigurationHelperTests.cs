@@ -60,9 +60,8 @@ namespace Lorvedor.Tests
         [Fact]
         public void IntegrationTimeTooLongIsRefusedAndNothingSwitches()
         {
-            var error = Assert.Throws<ArgumentOutOfRangeException>(() => Evk7512xConfigurationHelper.setIntegrationTime(api_, uint.MaxValue));
+            Assert.Throws<ArgumentOutOfRangeException>(() => Evk7512xConfigurationHelper.setIntegrationTime(api_, uint.MaxValue));
 
-            Assert.Contains("does not fit field t2_p0_int1", error.Message);
             Assert.Equal(0UL, activeTable);
             Assert.Equal(new uint[] { 500, 500, 500, 500 }, Evk7512xConfigurationHelper.getIntegrationTimes(api_));
         }

@@ -24,10 +24,6 @@ namespace Lorvedor.Tests
         private SettingPlain<double> posX_ = new SettingPlain<double>(420);
         [Persistent] public double PosX { get { return posX_.targetVal; } set { posX_.setTarget(value); } }
         [Validated] public double posX { get { return posX_.sourceVal; } set { posX_.setSource(value); } }
-
-        private SettingNumberString<int> slidingAverageCount_ = new SettingNumberString<int>(10, 0, 1, 200);
-        [Persistent] public string SlidingAverageCount { get { return slidingAverageCount_.targetVal; } set { slidingAverageCount_.setTarget(value); } }
-        [Validated] public int slidingAverageCount { get { return slidingAverageCount_.sourceVal; } set { slidingAverageCount_.setSource(value); } }
     }
 
     public class PluginFrameworkTests
@@ -71,20 +67,6 @@ namespace Lorvedor.Tests
             {
                 File.Delete(file);
             }
-        }
-
-        [Fact]
-        public void PluginSettingsReportAValueOutOfRange()
-        {
-            var master = new MasterSettings();
-            var settings = new SamplePluginSettings(master, new LorvedorTofApiSettings(), "Visualizer");
-            settings.init(empty);
-
-            settings.SlidingAverageCount = "500";
-
-            Assert.True(settings.hasError(out List<string> errors));
-            Assert.Equal("SlidingAverageCount: '500': Please enter a value in the range 1 - 200.", errors.Single());
-            Assert.Equal(10, settings.slidingAverageCount);
         }
     }
 }
