@@ -2,7 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
+using Lorvedor.PluginFramework.Enums;
 using Lorvedor.Settings;
+using LorvedorTofApiExt.Classes;
 using Xunit;
 
 namespace Lorvedor.Tests
@@ -33,6 +36,22 @@ namespace Lorvedor.Tests
         protected SettingListOfNumberString<int> ports_ = new SettingListOfNumberString<int>(new List<int>() { 1, 2 }, 1, 9);
         [Persistent] public string Ports { get => ports_.targetVal; set => ports_.setTarget(value, nameof(Ports)); }
         [Validated] public List<int> ports { get => ports_.sourceVal; set => ports_.setSource(value, nameof(ports)); }
+
+        protected SettingListOfStringString folders_ = new SettingListOfStringString(new List<string>(), Validation.pathExists);
+        [Persistent] public string Folders { get => folders_.targetVal; set => folders_.setTarget(value, nameof(Folders)); }
+        [Validated] public List<string> folders { get => folders_.sourceVal; set => folders_.setSource(value, nameof(folders)); }
+    }
+
+    /// <summary>
+    /// No setting is saved as this type; it notes when reading a file makes one.
+    /// </summary>
+    [Serializable]
+    public class NotASettingValue : ISerializable
+    {
+        public static bool made;
+        public NotASettingValue() { }
+        protected NotASettingValue(SerializationInfo info, StreamingContext context) { made = true; }
+        public void GetObjectData(SerializationInfo info, StreamingContext context) { }
     }
 
     public class SettingsTests
@@ -87,6 +106,35 @@ namespace Lorvedor.Tests
         }
 
         [Fact]
+        public void FileHoldingATypeNoSettingIsSavedAsIsNotRead()
+        {
+            var dic = new Dictionary<string, object>()
+            {
+                { "ProgramMode", ProgramMode.Roi },
+                { "Roi", new Roi(0.1, 0.2, 0.3, 0.4) },
+                { "PluginsSettings", new List<Dictionary<string, object>>() { new Dictionary<string, object>() { { "PosX", 1.5 } } } },
+            };
+            string file = tempFile();
+            try
+            {
+                Settings.Settings.save(dic, file);
+                var loaded = Settings.Settings.load(file);
+                Assert.Equal(ProgramMode.Roi, loaded["ProgramMode"]);
+                Assert.True(((Roi)loaded["Roi"]).Equals(0.1, 0.2, 0.3, 0.4));
+                Assert.Equal(1.5, ((List<Dictionary<string, object>>)loaded["PluginsSettings"]).Single()["PosX"]);
+
+                dic["Other"] = new NotASettingValue();
+                Settings.Settings.save(dic, file);
+                Assert.Empty(Settings.Settings.load(file));
+                Assert.False(NotASettingValue.made);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void FirstStartKeepsEveryDeclaredDefault()
         {
             var settings = new SampleSettings();
@@ -128,6 +176,20 @@ namespace Lorvedor.Tests
             Assert.Equal(new List<int>() { 5, 7 }, settings.ports);
             Assert.True(settings.hasError("Ports", out string error));
             Assert.Equal("At least one line is not a Int32!!", error);
+        }
+
+        [Fact]
+        public void ListOfStringsReportsALineItsValidationRejects()
+        {
+            var settings = new SampleSettings();
+            settings.init(new Dictionary<string, object>());
+            string missing = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+
+            settings.Folders = Path.GetTempPath() + Environment.NewLine + missing;
+
+            Assert.Equal(new List<string>() { Path.GetTempPath() }, settings.folders);
+            Assert.True(settings.hasError("Folders", out string error));
+            Assert.Equal(Validation.pathExists(missing), error);
         }
     }
 }

@@ -70,17 +70,17 @@ namespace Lorvedor.Settings
 			}
 
 			if((guiVal0!=null) &&
-			   (guiVal0==((string)value)))
+			   (guiVal0==str))
 			{
 				return propVal0;
 			}
 			if((guiVal1!=null) &&
-			   (guiVal1==((string)value)))
+			   (guiVal1==str))
 			{
 				return propVal1;
 			}
 			if((guiVal2!=null) &&
-			   (guiVal2==((string)value)))
+			   (guiVal2==str))
 			{
 				return propVal2;
 			}
@@ -176,17 +176,17 @@ namespace Lorvedor.Settings
 			}
 
 			if((guiVal0!=null) &&
-			   (guiVal0==((string)value)))
+			   (guiVal0==guiVal))
 			{
 				return propVal0;
 			}
 			if((guiVal1!=null) &&
-			   (guiVal1==((string)value)))
+			   (guiVal1==guiVal))
 			{
 				return propVal1;
 			}
 			if((guiVal2!=null) &&
-			   (guiVal2==((string)value)))
+			   (guiVal2==guiVal))
 			{
 				return propVal2;
 			}

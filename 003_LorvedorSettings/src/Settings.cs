@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using System.Runtime.CompilerServices;
@@ -315,12 +316,45 @@ namespace Lorvedor.Settings
             {
                 byte[] data = File.ReadAllBytes(folderAndFilename);
                 BinaryFormatter bf = new BinaryFormatter();
+                bf.Binder = new SettingsFileBinder();
                 MemoryStream ms = new MemoryStream(data);
                 return (Dictionary<string, object>)bf.Deserialize(ms);
             }
             catch(Exception)
             {
                 return new Dictionary<string, object>();
+            }
+        }
+
+        /// <summary>
+        /// A settings file may only name the types that settings are saved as: primitives, strings, enums,
+        /// the dictionaries and lists that hold them, and plain values whose fields are such (a Roi).
+        /// Any other type makes the file unreadable, so that no other type is made while reading it.
+        /// </summary>
+        private class SettingsFileBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName);
+                if(type == null || !isSettingType(type))
+                    throw new SerializationException("A settings file cannot hold the type " + typeName);
+                return type;
+            }
+
+            private static bool isSettingType(Type type)
+            {
+                if(type.IsArray)
+                    return isSettingType(type.GetElementType());
+                if(type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(object))
+                    return true;
+                if(type.IsGenericType)
+                {
+                    Type definition = type.GetGenericTypeDefinition();
+                    return (definition == typeof(Dictionary<,>) || definition == typeof(List<>) || definition == typeof(KeyValuePair<,>) ||
+                            type == EqualityComparer<string>.Default.GetType()) && type.GetGenericArguments().All(isSettingType);
+                }
+                return type.IsSerializable && !typeof(ISerializable).IsAssignableFrom(type) && !typeof(IObjectReference).IsAssignableFrom(type) &&
+                       type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).All(f => f.FieldType.IsPrimitive || f.FieldType.IsEnum || f.FieldType == typeof(string));
             }
         }
 

@@ -423,7 +423,11 @@ namespace Lorvedor.Settings
                 {
                     if (!string.IsNullOrWhiteSpace(str))
                     {
-                        sValue.Add(str);
+                        string lineError = validation_?.Invoke(str);
+                        if (lineError != null)
+                            error = lineError;
+                        else
+                            sValue.Add(str);
                     }
                 }
                 setFinally(key, tValue, sValue, error);

@@ -105,7 +105,7 @@ namespace Lorvedor.Settings
     {
         public override ValidationResult Validate(object value, System.Globalization.CultureInfo cultureInfo)
         {
-			if (Enum.TryParse<T>(((string)value).Trim(), out var enumValue))
+			if (Enum.TryParse<T>(((string)value).Trim(), out var enumValue) && Enum.IsDefined(typeof(T), enumValue))
 			{
 				return ValidationResult.ValidResult;
 			}
