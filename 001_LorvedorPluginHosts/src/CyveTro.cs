@@ -868,7 +868,11 @@ namespace Lorvedor.PluginHosts
         {
           // The slider value is copied before queuing, because the work item must not read the
           // control off the UI thread.
-          lorvedorTofApi_.writeRegister("LorvedorStreamPos", pos);
+          try
+          {
+            lorvedorTofApi_.writeRegister("LorvedorStreamPos", pos);
+          }
+          catch { }
         });
       }
     }
@@ -916,7 +920,11 @@ namespace Lorvedor.PluginHosts
             // Converts the 1-based input back to the 0-based register and clamps at 0. For
             // example, input 1 gives 0, and inputs 0 or -3 also give 0.
             pos = Math.Max(0, pos - 1);
-            lorvedorTofApi_.writeRegister("LorvedorStreamPos", pos);
+            try
+            {
+              lorvedorTofApi_.writeRegister("LorvedorStreamPos", pos);
+            }
+            catch { }
             this.Dispatcher.BeginInvoke((Action)(() =>
             {
               Mouse.OverrideCursor = null;
@@ -1398,7 +1406,10 @@ namespace Lorvedor.PluginHosts
               settings_.GrabbingBttnText = "Stop grabbing frames";
             }
           }
-          catch { }
+          catch (Exception ex)
+          {
+            MessageBox.Show("Could not start grabbing: " + ex.Message, "Error", System.Windows.MessageBoxButton.OK, MessageBoxImage.Error);
+          }
         });
       }
     }

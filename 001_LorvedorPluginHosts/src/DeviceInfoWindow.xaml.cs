@@ -260,11 +260,12 @@ namespace Lorvedor.PluginHosts
         }
 
         // The control can only be touched on the UI thread, so showing it goes through the
-        // Dispatcher.
+        // Dispatcher. When two loads overlap, the second finds the control already added.
         Dispatcher.Invoke(() => {
           deviceInfoControl_.show(deviceInfo, infosAddittional);
 
-          gridDic.Children.Add(deviceInfoControl_);
+          if (!gridDic.Children.Contains(deviceInfoControl_))
+            gridDic.Children.Add(deviceInfoControl_);
         }); // Dispatcher
 
       }); // ThreadPool.QueueUserWorkItem

@@ -167,13 +167,12 @@ namespace Lorvedor.PluginHosts
 				}
 			if (errors.Count > 0) MessageBox.Show("Discovery could not be stopped:" + Utils.nl + String.Join(", ", errors), "Error", MessageBoxButton.OK, MessageBoxImage.Error);
 
-			// Shares this lock with deviceFound, so the empty check cannot interleave with a
-			// device being added.
-			lock (stackDic) {
-				settings.InProgress = false;
-				// This may run on the timer thread, so UI work is marshalled; Invoke is
-				// synchronous, so the lock is held until the UI update finishes.
-				Dispatcher.Invoke(() => {
+			settings.InProgress = false;
+			// This may run on the timer thread, so UI work is marshalled. The lock, shared with
+			// deviceFound so the empty check cannot interleave with a device being added, is
+			// taken on the UI thread, so no thread holds it while waiting for the UI.
+			Dispatcher.Invoke(() => {
+				lock (stackDic) {
 					Mouse.OverrideCursor = null;
 
 					// add "No device found" label if no device was found
@@ -183,14 +182,15 @@ namespace Lorvedor.PluginHosts
 						l.Content = "No device found." + Utils.nl + "(USB and Ethernet were scanned)";
 						stackDic.Children.Add(l);
 						}
-					});
-				}
+					}
+				});
 			}
 
 		private void deviceFound(IntPtr handle, DeviceInfo deviceInfo)
 			{
-			lock (stackDic) {
-				Dispatcher.Invoke(() => {
+			// As in stopDiscovery, the lock is taken on the UI thread inside the marshalled call.
+			Dispatcher.Invoke(() => {
+				lock (stackDic) {
 					// check for duplicates
 					foreach (Object o in stackDic.Children)
 						{
@@ -234,8 +234,8 @@ namespace Lorvedor.PluginHosts
 					// The duplicate check reads the DeviceInfo back from this Tag.
 					g.Tag = deviceInfo;
 					stackDic.Children.Add(g);
-					});
-				}
+					}
+				});
 			}
 
 		private void bttnConnect_Click(object sender, RoutedEventArgs e)
