@@ -280,7 +280,7 @@ namespace Lorvedor.Plugins
                             sbs1[12].Append((data2[15] << 8) | data2[16]);
                             // The third value takes the low nibble of data2[17] and the top two
                             // bits of data2[18], so this field spans two metadata words.
-                            sbs1[13].Append((data2[17] >> 5) & 7).Append(", ").Append((data2[17] >> 4) & 1).Append(", ").Append(((data2[17] & 15) << 3) | ((data2[18] >> 6) & 3));
+                            sbs1[13].Append((data2[17] >> 5) & 7).Append(", ").Append((data2[17] >> 4) & 1).Append(", ").Append(((data2[17] & 15) << 2) | ((data2[18] >> 6) & 3));
                             sbs1[14].Append((data2[18] >> 2) & 15).Append(", ").Append(data2[18] & 3);
                             sbs1[15].Append((data2[19] << 8) | data2[20]);
                             sbs1[16].Append(data2[21]);
