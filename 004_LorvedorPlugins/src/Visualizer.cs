@@ -160,6 +160,7 @@ namespace Lorvedor.Plugins
 			closing_ = true;
 			frameArrivedEvent_.Set();
 			statsEvent_.Set();
+			gpTimer_?.Dispose();
 
             lock (registerAccesses_)
             {
@@ -341,7 +342,7 @@ namespace Lorvedor.Plugins
 					ProgramMode programMode = (ProgramMode)value;
 					if (programMode != ProgramMode.Roi)
 					{
-						mouseDown = new Point(-1, -1);
+						mouseDown_ = new Point(-1, -1);
 						setRoi(Roi.none);
 						lock (framesStats_)
 						{
@@ -1662,7 +1663,7 @@ namespace Lorvedor.Plugins
 			dlg.Filter = "Png (*.png)|*.png";
 			if (dlg.ShowDialog() == true)
 			{
-				using (var stream = File.OpenWrite(dlg.FileName))
+				using (var stream = File.Create(dlg.FileName))
 				{
 					png.Save(stream);
 				}
@@ -1706,6 +1707,7 @@ namespace Lorvedor.Plugins
 						fileEnd = " #" + i +" " + frame.channels[i].id + " (" + LorvedorTofApiExt.StaticClasses.Pix.toString(range.min<double>(), unit) + "-" + LorvedorTofApiExt.StaticClasses.Pix.toString(range.max<double>(), unit) + ").png";
 					}
 					bmp.Save(fileName + fileEnd, System.Drawing.Imaging.ImageFormat.Png);
+					bmp.Dispose();
 				}
 			}
 		}
