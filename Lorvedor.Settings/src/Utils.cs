@@ -54,13 +54,13 @@ namespace Lorvedor.Settings
         protected Target tValue_;
         protected Source sValue_;
         protected Func<Target, string> validation_;
-        protected Func<Source, Target> sourcetoTarget_;
+        protected Func<Source, Target> sourceToTarget_;
         protected Func<Target, Source> targetToSource_;
 
         protected Setting(Source sourceValDefault, Func<Target, string> validation, Func<Source, Target> sourceToTarget, Func<Target, Source> targetToSource)
         {
             validation_ = validation;
-            sourcetoTarget_ = sourceToTarget;
+            sourceToTarget_ = sourceToTarget;
             targetToSource_ = targetToSource;
             sourceValDefault_ = sourceValDefault;
         }
@@ -104,7 +104,7 @@ namespace Lorvedor.Settings
         {
             if(!isInitialized || !object.Equals(sValue,sValue_))
             {
-                setFinally(key, (sourcetoTarget_ == null) ? (Target)(object)sValue : sourcetoTarget_(sValue), sValue, null);
+                setFinally(key, (sourceToTarget_ == null) ? (Target)(object)sValue : sourceToTarget_(sValue), sValue, null);
             }
         }
 
@@ -247,7 +247,7 @@ namespace Lorvedor.Settings
             min_ = min;
             max_ = max;
 
-            sourcetoTarget_ = sValue => !object.Equals(sValue, emptyRep_) ? sValue.ToString() : "";
+            sourceToTarget_ = sValue => !object.Equals(sValue, emptyRep_) ? sValue.ToString() : "";
             targetToSource_ = tValue =>  !string.IsNullOrWhiteSpace(tValue) ? (T)Convert.ChangeType(tValue, typeof(T)) : emptyRep_;
         }
 
@@ -298,7 +298,7 @@ namespace Lorvedor.Settings
         public SettingObjectString(T defaultValue, T emptyRep) : base(defaultValue, null, null, null)
         {
             emptyRep_ = emptyRep;
-            sourcetoTarget_ = sValue => !object.Equals(sValue,emptyRep_) ? sValue.ToString() : "";
+            sourceToTarget_ = sValue => !object.Equals(sValue,emptyRep_) ? sValue.ToString() : "";
             targetToSource_ = tValue => !string.IsNullOrWhiteSpace(tValue) ? (typeof(T)==typeof(System.Net.IPAddress) ? (T)(object)(IPAddress.Parse(tValue)) : (T)Convert.ChangeType(tValue, typeof(T))) : emptyRep_;
         }
 
@@ -329,8 +329,8 @@ namespace Lorvedor.Settings
         {
             emptyRep_ = emptyRep;
 
-            if(sourcetoTarget_ == null)
-                sourcetoTarget_ = sValue => !object.Equals(sValue,emptyRep_) ? sValue.ToString() : "";
+            if(sourceToTarget_ == null)
+                sourceToTarget_ = sValue => !object.Equals(sValue,emptyRep_) ? sValue.ToString() : "";
             if(targetToSource_ == null)
                 targetToSource_ = tValue => !string.IsNullOrWhiteSpace(tValue) ? (Source)Enum.Parse(typeof(Source), tValue) : emptyRep_;
         }
@@ -340,7 +340,7 @@ namespace Lorvedor.Settings
     {
         public SettingEnumInt(Source defaultValue) : base(defaultValue, null, null, null)
         {
-            sourcetoTarget_ = sValue => (int)(object)sValue;
+            sourceToTarget_ = sValue => (int)(object)sValue;
             targetToSource_ = tValue => (Source)(object)tValue;
         }
     }
