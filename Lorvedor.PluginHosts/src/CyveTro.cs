@@ -19,6 +19,7 @@ using Lorvedor.Settings;
 using Lorvedor.PluginFramework.Modules;
 using Lorvedor.PluginFramework;
 using Lorvedor.PluginFramework.Enums;
+using Lorvedor.PluginHosts.Enums;
 
 namespace Lorvedor.PluginHosts
 {
@@ -330,7 +331,7 @@ namespace Lorvedor.PluginHosts
       {
         // The device type is changed on a pool thread, so the register read-modify-write runs off
         // the UI thread and its result goes to the log.
-        if (lorvedorTofApi_.settings.DeviceType == 0x31ee || lorvedorTofApi_.settings.DeviceType == 0x32ee)
+        if (lorvedorTofApi_.settings.DeviceType == DeviceTypeStruct.Evk7512x || lorvedorTofApi_.settings.DeviceType == DeviceTypeStruct.Evk7512xTofCcBa)
         {
           // these device types need the status register cleared
           ThreadPool.QueueUserWorkItem(_ =>
@@ -359,7 +360,7 @@ namespace Lorvedor.PluginHosts
         {
           try
           {
-            lorvedorTofApi_.writeRegister("InfoEventVerbosity", (byte)verbosity);
+            lorvedorTofApi_.writeRegister("InfoEventVerbosity", verbosity);
           }
           catch { }
         }
@@ -877,7 +878,7 @@ namespace Lorvedor.PluginHosts
       }
     }
 
-    private void streamPosInputInput_Opened(object sender, RoutedEventArgs e)
+    private void streamPosInput_Opened(object sender, RoutedEventArgs e)
     {
       if (lorvedorTofApi_.isConnected == false)
       {
@@ -1232,21 +1233,21 @@ namespace Lorvedor.PluginHosts
 
           if (supportedInterfaces.Count > 0)
           {
-            List<string> supportedInterfacesStrl = new List<string>();
+            List<string> supportedInterfaceNames = new List<string>();
             foreach (int supportedInterface in supportedInterfaces)
             {
               C.InterfaceType iface = (C.InterfaceType)supportedInterface;
               if (Enum.IsDefined(typeof(C.InterfaceType), (int)iface) == false)
               {
-                supportedInterfacesStrl.Add("0x" + ((int)iface).ToString("x4"));
+                supportedInterfaceNames.Add("0x" + ((int)iface).ToString("x4"));
               }
               else
               {
-                supportedInterfacesStrl.Add(LorvedorTofApiExt.LorvedorTofApiExt.getName(iface));
+                supportedInterfaceNames.Add(LorvedorTofApiExt.LorvedorTofApiExt.getName(iface));
               }
             }
             about += "      Supported interfaces:" + Utils.nl;
-            foreach (string supportedInterface in supportedInterfacesStrl)
+            foreach (string supportedInterface in supportedInterfaceNames)
             {
               about += "         " + supportedInterface + Utils.nl;
             }
@@ -1465,10 +1466,10 @@ namespace Lorvedor.PluginHosts
       var currentText = comboUdpDataIpAddr.Text;      
       comboUdpDataIpAddr.Items.Clear();
       comboUdpDataIpAddr.Items.Add("224.0.0.1"); // multicast
-      var localAddreses = Os.GetLocalIPAddresses();
-      if (localAddreses.Count > 0)
+      var localAddresses = Os.GetLocalIPAddresses();
+      if (localAddresses.Count > 0)
       {
-        foreach (var ip in localAddreses)
+        foreach (var ip in localAddresses)
         {
           comboUdpDataIpAddr.Items.Add(ip);
         }

@@ -64,49 +64,49 @@ namespace Lorvedor.PluginHosts
 
         // Flat list of label and value pairs in turn: an even index holds a label, the next index
         // its value.
-        var infosAddittional = new List<string>();
+        var infosAdditional = new List<string>();
 
         // Each register has its own try so one missing or failing read only drops that pair and
         // the rest are still shown.
         try
         {
           Register r = lorvedorTofApi_.readRegister("Status2");
-          infosAddittional.Add("Status2");
+          infosAdditional.Add("Status2");
           // Only fields that are not zero are listed, e.g. the names of the status flags that are
           // set.
-          infosAddittional.Add(r + " (" + r.getAllFieldnamesNeq0() + ")");
+          infosAdditional.Add(r + " (" + r.getAllFieldnamesNeq0() + ")");
         }
         catch { }
 
         try
         {
           Register r = lorvedorTofApi_.readRegister("CalibStatus");
-          infosAddittional.Add("CalibStatus");
-          infosAddittional.Add(r + " (" + r.getAllFieldnamesNeq0() + ")");
+          infosAdditional.Add("CalibStatus");
+          infosAdditional.Add(r + " (" + r.getAllFieldnamesNeq0() + ")");
         }
         catch { }
 
         try
         {
           Register r = lorvedorTofApi_.readRegister("CalibStatus2");
-          infosAddittional.Add("CalibStatus2");
-          infosAddittional.Add(r + " (" + r.getAllFieldnamesNeq0() + ")");
+          infosAdditional.Add("CalibStatus2");
+          infosAdditional.Add(r + " (" + r.getAllFieldnamesNeq0() + ")");
         }
         catch { }
 
         try
         {
           Register r = lorvedorTofApi_.readRegister("Lim1Status");
-          infosAddittional.Add("Lim1Status");
-          infosAddittional.Add(r + " (" + r.getAllFieldnamesNeq0() + ")");
+          infosAdditional.Add("Lim1Status");
+          infosAdditional.Add(r + " (" + r.getAllFieldnamesNeq0() + ")");
         }
         catch { }
 
         try
         {
           Register r = lorvedorTofApi_.readRegister("Lim2Status");
-          infosAddittional.Add("Lim2Status");
-          infosAddittional.Add(r + " (" + r.getAllFieldnamesNeq0() + ")");
+          infosAdditional.Add("Lim2Status");
+          infosAdditional.Add(r + " (" + r.getAllFieldnamesNeq0() + ")");
         }
         catch { }
 
@@ -114,17 +114,17 @@ namespace Lorvedor.PluginHosts
         try
         {
           Register r = lorvedorTofApi_.readRegister("PoeStatus");
-          infosAddittional.Add("PoeStatus");
+          infosAdditional.Add("PoeStatus");
           // These two registers list every field with its value, not just the non-zero ones.
-          infosAddittional.Add(r + " (" + r.getAllFieldnamesWithValues() + ")");
+          infosAdditional.Add(r + " (" + r.getAllFieldnamesWithValues() + ")");
         }
         catch { }
 
         try
         {
           Register r = lorvedorTofApi_.readRegister("ProcessorStatus");
-          infosAddittional.Add("ProcessorStatus");
-          infosAddittional.Add(r + " (" + r.getAllFieldnamesWithValues() + ")");
+          infosAdditional.Add("ProcessorStatus");
+          infosAdditional.Add(r + " (" + r.getAllFieldnamesWithValues() + ")");
         } catch {}
 
         try
@@ -137,8 +137,8 @@ namespace Lorvedor.PluginHosts
           double value2 = r2["DeviceRevisionMinor"];
           double value3 = r2["DeviceRevisionNonFunc"];
 
-          infosAddittional.Add("Device revision");
-          infosAddittional.Add(value1 + "." + value2 + "." + value3);
+          infosAdditional.Add("Device revision");
+          infosAdditional.Add(value1 + "." + value2 + "." + value3);
 
         } catch {}
 
@@ -166,13 +166,13 @@ namespace Lorvedor.PluginHosts
                                   (int)value3,
                                   (int)value4,
                                   (int)value5);
-            infosAddittional.Add("Firmware build date");
-            infosAddittional.Add(dateTime.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.CurrentCulture));
+            infosAdditional.Add("Firmware build date");
+            infosAdditional.Add(dateTime.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.CurrentCulture));
 
           } catch
           {
-            infosAddittional.Add("Firmware build date");
-            infosAddittional.Add(value0 + "-" + value1 + "-" + value2 + " " + value3 + ":" + value4 + ":" + value5);
+            infosAdditional.Add("Firmware build date");
+            infosAdditional.Add(value0 + "-" + value1 + "-" + value2 + " " + value3 + ":" + value4 + ":" + value5);
           } // try catch
 
         } catch {}
@@ -201,14 +201,14 @@ namespace Lorvedor.PluginHosts
                                   (int)value4,
                                   (int)value5,
                                   0);
-            infosAddittional.Add("Assembly date");
+            infosAdditional.Add("Assembly date");
             // The timezone register value is put in parentheses after the date, unchanged.
-            infosAddittional.Add(dateTime.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.CurrentCulture) + " (" + value6 + ")");
+            infosAdditional.Add(dateTime.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.CurrentCulture) + " (" + value6 + ")");
           }
           catch
           {
-            infosAddittional.Add("Assembly date");
-            infosAddittional.Add(value1 + "-" + value2 + "-" + value3 + " " + value4 + ":" + value5 + " (" + value6 + ")");
+            infosAdditional.Add("Assembly date");
+            infosAdditional.Add(value1 + "-" + value2 + "-" + value3 + " " + value4 + ":" + value5 + " (" + value6 + ")");
           } // try catch
         }
         catch { }
@@ -222,8 +222,8 @@ namespace Lorvedor.PluginHosts
           double value2 = r["Minor"];
           double value3 = r["NonFunctional"];
 
-          infosAddittional.Add("CPLD version");
-          infosAddittional.Add("v" + value1 + "." + value2 + "." + value3);
+          infosAdditional.Add("CPLD version");
+          infosAdditional.Add("v" + value1 + "." + value2 + "." + value3);
 
         } catch
         {
@@ -244,9 +244,9 @@ namespace Lorvedor.PluginHosts
           double value5 = r3["HighByte"];
           double value6 = r3["LowByte"];
 
-          infosAddittional.Add("MAC address (factory)");
+          infosAdditional.Add("MAC address (factory)");
           // Six bytes from three registers, high byte first, e.g. 0, 26 and 43 show as "00:1A:2B".
-          infosAddittional.Add(
+          infosAdditional.Add(
                                 ((int)value1).ToString("X2") + ":" +
                                 ((int)value2).ToString("X2") + ":" +
                                 ((int)value3).ToString("X2") + ":" +
@@ -262,7 +262,7 @@ namespace Lorvedor.PluginHosts
         // The control can only be touched on the UI thread, so showing it goes through the
         // Dispatcher. When two loads overlap, the second finds the control already added.
         Dispatcher.Invoke(() => {
-          deviceInfoControl_.show(deviceInfo, infosAddittional);
+          deviceInfoControl_.show(deviceInfo, infosAdditional);
 
           if (!gridDic.Children.Contains(deviceInfoControl_))
             gridDic.Children.Add(deviceInfoControl_);
@@ -281,7 +281,7 @@ namespace Lorvedor.PluginHosts
     } // bttnRefresh_Click
 
 
-    private void bttnShowLensParameters_Click(object sender, RoutedEventArgs rea)
+    private void bttnShowLensParameters_Click(object sender, RoutedEventArgs e)
     {
       // Runs on the UI thread, unlike the register reads in Window_Loaded.
       Status status = lorvedorTofApi_.getLensParameters(out List<IntrinsicData> intrinsicDatas, out List<ExtrinsicData> extrinsicDatas);

@@ -101,18 +101,18 @@ namespace Lorvedor.PluginHosts
 			// do not block the UI thread by waiting
 			ThreadPool.QueueUserWorkItem((c) => {
 				// get version
-				List<Int32> versionData;
+				List<Int32> supportedInterfaceTypes;
 				// If the version query fails the list stays empty, so no discovery starts, yet the
 				// timer still fires and shows "No device found".
-				if (lorvedorTofApi_.getVersion(out _, out _, out versionData) != LorvedorTofApiExt.C.Status.success) versionData = new List<Int32>();
+				if (lorvedorTofApi_.getVersion(out _, out _, out supportedInterfaceTypes) != LorvedorTofApiExt.C.Status.success) supportedInterfaceTypes = new List<Int32>();
 
 				// create discovery configurations
 				List<DiscoveryConfig> dcs = new List<DiscoveryConfig>();
-				if (versionData.Contains(2))
+				if (supportedInterfaceTypes.Contains((Int32)LorvedorTofApiExt.C.InterfaceType.usb))
 					{
 					dcs.Add(new DiscoveryConfig() { deviceType = LorvedorTofApiExt.C.InterfaceType.usb });
 					}
-				if (versionData.Contains(1))
+				if (supportedInterfaceTypes.Contains((Int32)LorvedorTofApiExt.C.InterfaceType.ethernet))
 					{
 					// discover for each Ethernet interface
 					foreach (NetworkInterface ni in NetworkInterface.GetAllNetworkInterfaces())
