@@ -150,10 +150,10 @@ namespace Lorvedor.Plugins
                 {
                     this.pluginSettings.WindowEnabled = true;
 
-                    // Only DeviceType 12782 with SequentialNr from 30001 to 59998 shows the old
+                    // Only an Evk7512x with SequentialNr from 30001 to 59998 shows the old
                     // gain row. For any other Evk7512x the three visibility flags keep their last
                     // values.
-                    if (this.lorvedorTofApi_.settings.DeviceType == 12782 && this.lorvedorTofApi_.settings.SequentialNr > 30000 && this.lorvedorTofApi_.settings.SequentialNr < 59999)
+                    if (this.lorvedorTofApi_.settings.DeviceType == (int)CaptureBoardDeviceType.Evk7512x && this.lorvedorTofApi_.settings.SequentialNr > 30000 && this.lorvedorTofApi_.settings.SequentialNr < 59999)
                     {
                         this.pluginSettings.Visibility1 = Visibility.Visible;
                         this.pluginSettings.Visibility2 = Visibility.Collapsed;
@@ -223,18 +223,18 @@ namespace Lorvedor.Plugins
 
                 // One row per Metadata 1 field. Each row gets one 15-character column per channel,
                 // and the field label is appended after all channels.
-                StringBuilder[] sbs1 = new StringBuilder[32];
-                bool found1 = false;
-                for (int i = 0; i < sbs1.Length; i++) sbs1[i] = new StringBuilder();
+                StringBuilder[] metadata1Rows = new StringBuilder[32];
+                bool metadata1Found = false;
+                for (int i = 0; i < metadata1Rows.Length; i++) metadata1Rows[i] = new StringBuilder();
 
                 // 75 rows: 11 fixed Metadata 2 fields followed by 64 delay_line_pixel values in
                 // rows 11 to 74.
-                StringBuilder[] sbs2 = new StringBuilder[75];
-                bool found2 = false;
+                StringBuilder[] metadata2Rows = new StringBuilder[75];
+                bool metadata2Found = false;
                 // Collects hex dumps of the raw metadata items of every channel, appended below
                 // the decoded tables.
-                StringBuilder sbs3 = new StringBuilder();
-                for (int i = 0; i < sbs2.Length; i++) sbs2[i] = new StringBuilder();
+                StringBuilder rawDumps = new StringBuilder();
+                for (int i = 0; i < metadata2Rows.Length; i++) metadata2Rows[i] = new StringBuilder();
 
                 // Channel index i picks the column: channel 0 ends at character 15, channel 1 at
                 // 30, and so on.
@@ -250,186 +250,186 @@ namespace Lorvedor.Plugins
 
                         if ((int)item.id == -1491027706) //0xA720B906
                         {
-                            found1 = true;
+                            metadata1Found = true;
                             //The data is received as little endian 16 bit numbers
                             //The first 12 bits of the 16 bits is the content, the 4 last bits are 0
-                            byte[] data2 = new byte[47];
+                            byte[] content = new byte[47];
                             // Reads words 0 to 46, so the item must hold at least 94 bytes. The
                             // shift drops the 4 zero bits and the byte cast keeps the low 8 of the
                             // 12 content bits: word 0x0A50 becomes 0x0A5 and then 0xA5.
-                            for (int j = 0; j < 47; j++) data2[j] = (byte)(BitConverter.ToUInt16(data, j * 2) >> 4);
+                            for (int j = 0; j < 47; j++) content[j] = (byte)(BitConverter.ToUInt16(data, j * 2) >> 4);
 
-                            // Two-byte fields are high byte first: data2[0] = 0x12 and data2[1] =
+                            // Two-byte fields are high byte first: content[0] = 0x12 and content[1] =
                             // 0x34 print as 4660.
-                            sbs1[0].Append((data2[0] << 8) | data2[1]);
-                            sbs1[1].Append(data2[2]);
-                            sbs1[2].Append((data2[3] << 8) | data2[4]);
+                            metadata1Rows[0].Append((content[0] << 8) | content[1]);
+                            metadata1Rows[1].Append(content[2]);
+                            metadata1Rows[2].Append((content[3] << 8) | content[4]);
                             // Two 3-bit fields packed in one byte, bits 5..3 and 2..0: 0x2B prints
                             // "5, 3".
-                            sbs1[3].Append((data2[5] >> 3) & 7).Append(", ").Append((data2[5]) & 7);
-                            sbs1[4].Append(data2[6]);
-                            sbs1[5].Append(data2[7]);
-                            sbs1[6].Append(data2[8]);
-                            sbs1[7].Append(data2[9]);
+                            metadata1Rows[3].Append((content[5] >> 3) & 7).Append(", ").Append((content[5]) & 7);
+                            metadata1Rows[4].Append(content[6]);
+                            metadata1Rows[5].Append(content[7]);
+                            metadata1Rows[6].Append(content[8]);
+                            metadata1Rows[7].Append(content[9]);
                             // Bit 6, bits 5..1 and bit 0 of one byte, printed in the order of the
                             // label appended to row 8.
-                            sbs1[8].Append((data2[10] >> 6) & 1).Append(", ").Append((data2[10] >> 1) & 31).Append(", ").Append(data2[10] & 1);
-                            sbs1[9].Append((data2[11] >> 6) & 1).Append(", ").Append((data2[11] >> 5) & 1).Append(", ").Append((data2[11] >> 3) & 1).Append(", ").Append((data2[11] >> 2) & 1).Append(", ").Append(data2[11] & 3);
-                            sbs1[10].Append((data2[12] >> 6) & 3).Append(", ").Append((data2[12] >> 4) & 3).Append(", ").Append(data2[12] & 7);
-                            sbs1[11].Append((data2[13] << 8) | data2[14]);
-                            sbs1[12].Append((data2[15] << 8) | data2[16]);
-                            // The third value takes the low nibble of data2[17] and the top two
-                            // bits of data2[18], so this field spans two metadata words.
-                            sbs1[13].Append((data2[17] >> 5) & 7).Append(", ").Append((data2[17] >> 4) & 1).Append(", ").Append(((data2[17] & 15) << 2) | ((data2[18] >> 6) & 3));
-                            sbs1[14].Append((data2[18] >> 2) & 15).Append(", ").Append(data2[18] & 3);
-                            sbs1[15].Append((data2[19] << 8) | data2[20]);
-                            sbs1[16].Append(data2[21]);
-                            sbs1[17].Append(data2[22]);
-                            sbs1[18].Append(data2[23]);
-                            sbs1[19].Append(data2[24]);
-                            sbs1[20].Append((data2[25] >> 4) & 7).Append(", ").Append((data2[25] >> 1) & 7).Append(", ").Append(data2[25] & 1);
-                            sbs1[21].Append((data2[26] >> 7) & 1).Append(", ").Append((data2[26] >> 6) & 1).Append(", ").Append((data2[26] >> 4) & 1).Append(", ").Append((data2[26]) & 15);
-                            sbs1[22].Append((data2[27] << 8) | data2[28]);
-                            sbs1[23].Append((data2[29] << 8) | data2[30]);
-                            sbs1[24].Append((data2[31] << 8) | data2[32]);
-                            sbs1[25].Append((data2[33] << 8) | data2[34]);
-                            sbs1[26].Append((data2[35] << 8) | data2[36]);
-                            sbs1[27].Append((data2[37] << 8) | data2[38]);
-                            sbs1[28].Append((data2[39] << 8) | data2[40]);
-                            sbs1[29].Append((data2[41] << 8) | data2[42]);
-                            sbs1[30].Append((data2[43] << 8) | data2[44]);
-                            sbs1[31].Append((data2[45] << 8) | data2[46]);
+                            metadata1Rows[8].Append((content[10] >> 6) & 1).Append(", ").Append((content[10] >> 1) & 31).Append(", ").Append(content[10] & 1);
+                            metadata1Rows[9].Append((content[11] >> 6) & 1).Append(", ").Append((content[11] >> 5) & 1).Append(", ").Append((content[11] >> 3) & 1).Append(", ").Append((content[11] >> 2) & 1).Append(", ").Append(content[11] & 3);
+                            metadata1Rows[10].Append((content[12] >> 6) & 3).Append(", ").Append((content[12] >> 4) & 3).Append(", ").Append(content[12] & 7);
+                            metadata1Rows[11].Append((content[13] << 8) | content[14]);
+                            metadata1Rows[12].Append((content[15] << 8) | content[16]);
+                            // The third value takes the low nibble of content[17] and the top two
+                            // bits of content[18], so this field spans two metadata words.
+                            metadata1Rows[13].Append((content[17] >> 5) & 7).Append(", ").Append((content[17] >> 4) & 1).Append(", ").Append(((content[17] & 15) << 2) | ((content[18] >> 6) & 3));
+                            metadata1Rows[14].Append((content[18] >> 2) & 15).Append(", ").Append(content[18] & 3);
+                            metadata1Rows[15].Append((content[19] << 8) | content[20]);
+                            metadata1Rows[16].Append(content[21]);
+                            metadata1Rows[17].Append(content[22]);
+                            metadata1Rows[18].Append(content[23]);
+                            metadata1Rows[19].Append(content[24]);
+                            metadata1Rows[20].Append((content[25] >> 4) & 7).Append(", ").Append((content[25] >> 1) & 7).Append(", ").Append(content[25] & 1);
+                            metadata1Rows[21].Append((content[26] >> 7) & 1).Append(", ").Append((content[26] >> 6) & 1).Append(", ").Append((content[26] >> 4) & 1).Append(", ").Append((content[26]) & 15);
+                            metadata1Rows[22].Append((content[27] << 8) | content[28]);
+                            metadata1Rows[23].Append((content[29] << 8) | content[30]);
+                            metadata1Rows[24].Append((content[31] << 8) | content[32]);
+                            metadata1Rows[25].Append((content[33] << 8) | content[34]);
+                            metadata1Rows[26].Append((content[35] << 8) | content[36]);
+                            metadata1Rows[27].Append((content[37] << 8) | content[38]);
+                            metadata1Rows[28].Append((content[39] << 8) | content[40]);
+                            metadata1Rows[29].Append((content[41] << 8) | content[42]);
+                            metadata1Rows[30].Append((content[43] << 8) | content[44]);
+                            metadata1Rows[31].Append((content[45] << 8) | content[46]);
 
                             // Pads every row to the end of this channel's column, so the next
                             // channel's value starts at character (i + 1) * 15 on every row.
-                            for (int j = 0; j < sbs1.Length; j++) sbs1[j].Append(' ', (i + 1) * 15 - sbs1[j].Length);
+                            for (int j = 0; j < metadata1Rows.Length; j++) metadata1Rows[j].Append(' ', (i + 1) * 15 - metadata1Rows[j].Length);
                         }
 
                         if ((int)item.id == -1491027705) //0xA720B907
                         {
-                            found2 = true;
+                            metadata2Found = true;
                             //The data is received as little endian 16 bit numbers
                             //The first 12 bits of the 16 bits is the content, the 4 last bits are 0
-                            byte[] data2 = new byte[20];
+                            byte[] content = new byte[20];
                             // Words 0 to 19 are reduced to bytes as in Metadata 1, and words 20 to
                             // 83 are read below, so this item needs at least 168 bytes.
-                            for (int j = 0; j < 20; j++) data2[j] = (byte)(BitConverter.ToUInt16(data, j * 2) >> 4);
-                            ushort[] data3 = new ushort[64];
+                            for (int j = 0; j < 20; j++) content[j] = (byte)(BitConverter.ToUInt16(data, j * 2) >> 4);
+                            ushort[] delayLine = new ushort[64];
                             // The 64 delay-line words are kept as raw 16-bit values, without the
                             // 4-bit shift used for the fields above.
-                            for (int j = 20; j < 84; j++) data3[j - 20] = BitConverter.ToUInt16(data, j * 2);
+                            for (int j = 20; j < 84; j++) delayLine[j - 20] = BitConverter.ToUInt16(data, j * 2);
 
-                            sbs2[0].Append((data2[0] << 8) | data2[1]);
-                            // 21-bit count from the low 5 bits of data2[2] and the next two bytes:
+                            metadata2Rows[0].Append((content[0] << 8) | content[1]);
+                            // 21-bit count from the low 5 bits of content[2] and the next two bytes:
                             // 0x01, 0x02, 0x03 gives 0x010203 = 66051.
-                            sbs2[1].Append(((data2[2] & 0x1F) << 16) | (data2[3] << 8) | data2[4]);
-                            sbs2[2].Append(((data2[5] & 0x1F) << 16) | (data2[6] << 8) | data2[7]);
-                            // Three bytes carry two 12-bit values: data2[8] = 0xAB, data2[9] =
-                            // 0xCD and data2[10] = 0xEF give 0xABC = 2748 on this row and 0xDEF =
+                            metadata2Rows[1].Append(((content[2] & 0x1F) << 16) | (content[3] << 8) | content[4]);
+                            metadata2Rows[2].Append(((content[5] & 0x1F) << 16) | (content[6] << 8) | content[7]);
+                            // Three bytes carry two 12-bit values: content[8] = 0xAB, content[9] =
+                            // 0xCD and content[10] = 0xEF give 0xABC = 2748 on this row and 0xDEF =
                             // 3567 on the next.
-                            sbs2[3].Append((data2[8] << 4) | ((data2[9] & 0xF0) >> 4));
-                            sbs2[4].Append(((data2[9] & 0x0F) << 8) | data2[10]);
-                            sbs2[5].Append((data2[11] << 4) | ((data2[12] & 0xF0) >> 4));
-                            sbs2[6].Append(((data2[12] & 0x0F) << 8) | data2[13]);
-                            sbs2[7].Append((data2[14] << 4) | ((data2[15] & 0xF0) >> 4));
-                            sbs2[8].Append(((data2[15] & 0x0F) << 8) | data2[16]);
-                            sbs2[9].Append((data2[17] << 4) | ((data2[18] & 0xF0) >> 4));
-                            sbs2[10].Append(((data2[18] & 0x0F) << 8) | data2[19]);
+                            metadata2Rows[3].Append((content[8] << 4) | ((content[9] & 0xF0) >> 4));
+                            metadata2Rows[4].Append(((content[9] & 0x0F) << 8) | content[10]);
+                            metadata2Rows[5].Append((content[11] << 4) | ((content[12] & 0xF0) >> 4));
+                            metadata2Rows[6].Append(((content[12] & 0x0F) << 8) | content[13]);
+                            metadata2Rows[7].Append((content[14] << 4) | ((content[15] & 0xF0) >> 4));
+                            metadata2Rows[8].Append(((content[15] & 0x0F) << 8) | content[16]);
+                            metadata2Rows[9].Append((content[17] << 4) | ((content[18] & 0xF0) >> 4));
+                            metadata2Rows[10].Append(((content[18] & 0x0F) << 8) | content[19]);
 
-                            for (int j = 0; j < 64; j++) sbs2[11 + j].Append(data3[j]);
+                            for (int j = 0; j < 64; j++) metadata2Rows[11 + j].Append(delayLine[j]);
 
                             // Math.Max keeps the pad count from going negative when a row is
                             // already longer than this channel's column end.
-                            for (int j = 0; j < sbs2.Length; j++) sbs2[j].Append(' ', Math.Max(0, (i + 1) * 15 - sbs2[j].Length));
+                            for (int j = 0; j < metadata2Rows.Length; j++) metadata2Rows[j].Append(' ', Math.Max(0, (i + 1) * 15 - metadata2Rows[j].Length));
                         }
 
                         // Items with these two IDs are not decoded, only dumped as hex under a
                         // header with the ID and the channel.
                         if ((int)item.id == -1491027703 || (int)item.id == -1491027704) //0xA720B909 or 0xA720B908
                         {
-                            sbs3.Append(Utils.nl).Append(item.id).Append(" ch").Append(i).Append(':').Append(Utils.nl);
+                            rawDumps.Append(Utils.nl).Append(item.id).Append(" ch").Append(i).Append(':').Append(Utils.nl);
                             // The loop stops before a trailing odd byte. "x3" gives at least three
                             // hex digits, so 0x0A50 prints "a50" and 0xFFF0 prints "fff0".
-                            for (int j = 0; j < data.Length - 1; j += 2) sbs3.Append(BitConverter.ToUInt16(data, j).ToString("x3")).Append(' ');
-                            sbs3.Append(Utils.nl);
+                            for (int j = 0; j < data.Length - 1; j += 2) rawDumps.Append(BitConverter.ToUInt16(data, j).ToString("x3")).Append(' ');
+                            rawDumps.Append(Utils.nl);
                         }
                     }
                 }
 
                 //Annotate labels for MetaData1
-                sbs1[0].Append("diagnostics");
-                sbs1[1].Append("magic_number");
-                sbs1[2].Append("frame_number");
-                sbs1[3].Append("phase_number, read_out_number");
-                sbs1[4].Append("test_row_y1");
-                sbs1[5].Append("test_row_x1");
-                sbs1[6].Append("test_row_y2");
-                sbs1[7].Append("test_row_x2");
-                sbs1[8].Append("en_prog_delay, prog_delay, frame_table");
-                sbs1[9].Append("tx_en_test_adc, tx_en_test_row, tx_2nd_metadata_on, tx_1st_metadata_on, reserved");
-                sbs1[10].Append("tx_flip_mirror, tx_quiet_define, tx_phase_count");
-                sbs1[11].Append("tx_frame_idle_0");
-                sbs1[12].Append("tx_frame_idle_1");
-                sbs1[13].Append("tx_mod_duty_cycle, tx_pll1_low_freq, tx_pll1_mode");
-                sbs1[14].Append("tx_ism_mode, tx_trigger_mode");
-                sbs1[15].Append("tx_frame_count");
-                sbs1[16].Append("tx_y_start");
-                sbs1[17].Append("tx_x_start");
-                sbs1[18].Append("tx_roi_y_size");
-                sbs1[19].Append("tx_roi_x_size");
-                sbs1[20].Append("tx_py_nb_read, tx_py_output_mode, tx_py_dmix_static_on");
-                sbs1[21].Append("tx_py_dmix_disable, tx_py_cp_quiet, tx_py_led_enable, tx_py_phase_shift");
-                sbs1[22].Append("tx_py_tint_0");
-                sbs1[23].Append("tx_py_tint_1");
-                sbs1[24].Append("tx_py_tpreheat");
-                sbs1[25].Append("tx_py_tpremix");
-                sbs1[26].Append("tx_py_tpidle");
-                sbs1[27].Append("tx_py_tsetup");
-                sbs1[28].Append("user0");
-                sbs1[29].Append("user1");
-                sbs1[30].Append("user2");
-                sbs1[31].Append("user3");
+                metadata1Rows[0].Append("diagnostics");
+                metadata1Rows[1].Append("magic_number");
+                metadata1Rows[2].Append("frame_number");
+                metadata1Rows[3].Append("phase_number, read_out_number");
+                metadata1Rows[4].Append("test_row_y1");
+                metadata1Rows[5].Append("test_row_x1");
+                metadata1Rows[6].Append("test_row_y2");
+                metadata1Rows[7].Append("test_row_x2");
+                metadata1Rows[8].Append("en_prog_delay, prog_delay, frame_table");
+                metadata1Rows[9].Append("tx_en_test_adc, tx_en_test_row, tx_2nd_metadata_on, tx_1st_metadata_on, reserved");
+                metadata1Rows[10].Append("tx_flip_mirror, tx_quiet_define, tx_phase_count");
+                metadata1Rows[11].Append("tx_frame_idle_0");
+                metadata1Rows[12].Append("tx_frame_idle_1");
+                metadata1Rows[13].Append("tx_mod_duty_cycle, tx_pll1_low_freq, tx_pll1_mode");
+                metadata1Rows[14].Append("tx_ism_mode, tx_trigger_mode");
+                metadata1Rows[15].Append("tx_frame_count");
+                metadata1Rows[16].Append("tx_y_start");
+                metadata1Rows[17].Append("tx_x_start");
+                metadata1Rows[18].Append("tx_roi_y_size");
+                metadata1Rows[19].Append("tx_roi_x_size");
+                metadata1Rows[20].Append("tx_py_nb_read, tx_py_output_mode, tx_py_dmix_static_on");
+                metadata1Rows[21].Append("tx_py_dmix_disable, tx_py_cp_quiet, tx_py_led_enable, tx_py_phase_shift");
+                metadata1Rows[22].Append("tx_py_tint_0");
+                metadata1Rows[23].Append("tx_py_tint_1");
+                metadata1Rows[24].Append("tx_py_tpreheat");
+                metadata1Rows[25].Append("tx_py_tpremix");
+                metadata1Rows[26].Append("tx_py_tpidle");
+                metadata1Rows[27].Append("tx_py_tsetup");
+                metadata1Rows[28].Append("user0");
+                metadata1Rows[29].Append("user1");
+                metadata1Rows[30].Append("user2");
+                metadata1Rows[31].Append("user3");
 
                 //Annotate labels for MetaData2
-                sbs2[0].Append("btx_diagnostics");
-                sbs2[1].Append("nr_pixels_above");
-                sbs2[2].Append("nr_pixels_below");
-                sbs2[3].Append("test_pixel_1ch0");
-                sbs2[4].Append("test_pixel_1ch1");
-                sbs2[5].Append("test_pixel_1ch2");
-                sbs2[6].Append("test_pixel_1ch3");
-                sbs2[7].Append("test_pixel_2ch0");
-                sbs2[8].Append("test_pixel_2ch1");
-                sbs2[9].Append("test_pixel_2ch2");
-                sbs2[10].Append("test_pixel_2ch3");
-                for (int i = 0; i < 64; i++) sbs2[11 + i].Append("delay_line_pixel").Append(i);
+                metadata2Rows[0].Append("btx_diagnostics");
+                metadata2Rows[1].Append("nr_pixels_above");
+                metadata2Rows[2].Append("nr_pixels_below");
+                metadata2Rows[3].Append("test_pixel_1ch0");
+                metadata2Rows[4].Append("test_pixel_1ch1");
+                metadata2Rows[5].Append("test_pixel_1ch2");
+                metadata2Rows[6].Append("test_pixel_1ch3");
+                metadata2Rows[7].Append("test_pixel_2ch0");
+                metadata2Rows[8].Append("test_pixel_2ch1");
+                metadata2Rows[9].Append("test_pixel_2ch2");
+                metadata2Rows[10].Append("test_pixel_2ch3");
+                for (int i = 0; i < 64; i++) metadata2Rows[11 + i].Append("delay_line_pixel").Append(i);
 
                 StringBuilder metadataText = new StringBuilder();
 
-                if (found1)
+                if (metadata1Found)
                 {
                     metadataText.Append("Metadata 1:").Append(Utils.nl);
-                    for (int i = 0; i < sbs1.Length; i++)
-                        metadataText.Append(sbs1[i].ToString()).Append(Utils.nl);
+                    for (int i = 0; i < metadata1Rows.Length; i++)
+                        metadataText.Append(metadata1Rows[i].ToString()).Append(Utils.nl);
                 }
                 else
                     metadataText.Append("Metadata 1 not present").Append(Utils.nl);
 
-                if (found2)
+                if (metadata2Found)
                 {
                     metadataText.Append(Utils.nl).Append("Metadata 2:").Append(Utils.nl);
-                    for (int i = 0; i < sbs2.Length; i++)
-                        metadataText.Append(sbs2[i].ToString()).Append(Utils.nl);
+                    for (int i = 0; i < metadata2Rows.Length; i++)
+                        metadataText.Append(metadata2Rows[i].ToString()).Append(Utils.nl);
                 }
                 else
                     metadataText.Append("Metadata 2 not present").Append(Utils.nl);
 
                 // Raw dumps go after both tables.
-                metadataText.Append(sbs3.ToString());
+                metadataText.Append(rawDumps.ToString());
 
                 // Raw dumps alone are not displayed: if neither decoded item was found, the text
                 // is cleared.
-                if (found1 | found2)
+                if (metadata1Found | metadata2Found)
                     pluginSettings.MetadataText = metadataText.ToString();
                 else
                     pluginSettings.MetadataText = "";
@@ -1443,9 +1443,8 @@ namespace Lorvedor.Plugins
                     Register tLtNSettings = this.lorvedorTofApi_.newRegister("t" + copyFrameTable + "_settings");
                     // Mask clears bits 6 and 7.
                     tLtNSettings.rawValue = otherTLtNSettings.rawValue & 0xFFFFFFFFFFFFFF3F;
-                    // Leading zeros do not make a C# literal octal, so this is decimal 192 = 0xC0,
-                    // the two flip/mirror bits. Index 3 gives 3 << 6 = 192.
-                    tLtNSettings.rawValue = tLtNSettings.rawValue | (uint)((this.comboFlipMirror.SelectedIndex << 6) & 000000000000000192);
+                    // 0xC0 keeps the two flip/mirror bits. Index 3 gives 3 << 6 = 0xC0.
+                    tLtNSettings.rawValue = tLtNSettings.rawValue | (uint)((this.comboFlipMirror.SelectedIndex << 6) & 0xC0);
                     tLtNSettings.write();
                     Evk7512xConfigurationHelper.switchTable(this.lorvedorTofApi_);
                 }
@@ -1498,8 +1497,8 @@ namespace Lorvedor.Plugins
                     return;
                 }
 
-                ushort intTBRValue;
-                if (!ushort.TryParse(this.tbRoiStartX.Text, out intTBRValue))
+                ushort inputValue;
+                if (!ushort.TryParse(this.tbRoiStartX.Text, out inputValue))
                 {
                     MessageBox.Show("Value not parsable!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
@@ -1507,13 +1506,13 @@ namespace Lorvedor.Plugins
 
                 // The range is checked before scaling. The division then truncates, so 100 is
                 // stored as 6 and read back as 96.
-                if (intTBRValue > 320)
+                if (inputValue > 320)
                 {
                     MessageBox.Show("Value not within 0 and 320!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
                 }
 
-                intTBRValue = (ushort)(intTBRValue / 16);
+                inputValue = (ushort)(inputValue / 16);
 
                 string copyFrameTable = Evk7512xConfigurationHelper.copyActiveFrameTable(this.lorvedorTofApi_);
                 string otherFrameTable = (1 - (int.Parse(copyFrameTable) - 1) + 1).ToString();
@@ -1523,7 +1522,7 @@ namespace Lorvedor.Plugins
                 // Keeps Y start in bits 8..15 from the other table and replaces only the low X
                 // byte.
                 tLtNRoiStart.rawValue = otherTLtNRoiStart.rawValue & 0xFFFFFFFFFFFFFF00;
-                tLtNRoiStart.rawValue = tLtNRoiStart.rawValue | intTBRValue;
+                tLtNRoiStart.rawValue = tLtNRoiStart.rawValue | inputValue;
                 tLtNRoiStart.write();
 
                 Evk7512xConfigurationHelper.switchTable(this.lorvedorTofApi_);
@@ -1569,15 +1568,15 @@ namespace Lorvedor.Plugins
                     return;
                 }
 
-                ushort intTBRValue;
-                if (!ushort.TryParse(this.tbRoiStartY.Text, out intTBRValue))
+                ushort inputValue;
+                if (!ushort.TryParse(this.tbRoiStartY.Text, out inputValue))
                 {
                     MessageBox.Show("Value not parsable!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
                 }
 
                 // Y start is stored unscaled in bits 8..15, so 0..240 fits the byte.
-                if (intTBRValue > 240)
+                if (inputValue > 240)
                 {
                     MessageBox.Show("Value not within 0 and 240!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
@@ -1590,7 +1589,7 @@ namespace Lorvedor.Plugins
                 Register tLtNRoiStart = this.lorvedorTofApi_.newRegister("t" + copyFrameTable + "_roi_start");
                 tLtNRoiStart.rawValue = otherTLtNRoiStart.rawValue & 0xFFFFFFFFFFFF00FF;
                 // 240 << 8 = 0xF000, which still fits the ushort cast.
-                tLtNRoiStart.rawValue = tLtNRoiStart.rawValue | (ushort)(intTBRValue << 8);
+                tLtNRoiStart.rawValue = tLtNRoiStart.rawValue | (ushort)(inputValue << 8);
                 tLtNRoiStart.write();
 
                 Evk7512xConfigurationHelper.switchTable(this.lorvedorTofApi_);
@@ -1636,8 +1635,8 @@ namespace Lorvedor.Plugins
                     return;
                 }
 
-                ushort intTBRValue;
-                if (!ushort.TryParse(this.tbRoiSizeX.Text, out intTBRValue))
+                ushort inputValue;
+                if (!ushort.TryParse(this.tbRoiSizeX.Text, out inputValue))
                 {
                     MessageBox.Show("Value not parsable!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
@@ -1645,13 +1644,13 @@ namespace Lorvedor.Plugins
 
                 // After division by 16 the range 48..320 becomes 3..20. Values between multiples
                 // of 16 are rounded down.
-                if (intTBRValue < 48 || intTBRValue > 320)
+                if (inputValue < 48 || inputValue > 320)
                 {
                     MessageBox.Show("Value not within 48 and 320!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
                 }
 
-                intTBRValue = (ushort)(intTBRValue / 16);
+                inputValue = (ushort)(inputValue / 16);
 
                 string copyFrameTable = Evk7512xConfigurationHelper.copyActiveFrameTable(this.lorvedorTofApi_);
                 if (copyFrameTable == null) return;
@@ -1660,7 +1659,7 @@ namespace Lorvedor.Plugins
                 Register otherTLtNRoiSize = this.lorvedorTofApi_.readRegister("t" + otherFrameTable + "_roi_size");
                 Register tLtNRoiSize = this.lorvedorTofApi_.newRegister("t" + copyFrameTable + "_roi_size");
                 tLtNRoiSize.rawValue = otherTLtNRoiSize.rawValue & 0xFFFFFFFFFFFFFF00;
-                tLtNRoiSize.rawValue = tLtNRoiSize.rawValue | intTBRValue;
+                tLtNRoiSize.rawValue = tLtNRoiSize.rawValue | inputValue;
                 tLtNRoiSize.write();
 
                 Evk7512xConfigurationHelper.switchTable(this.lorvedorTofApi_);
@@ -1706,14 +1705,14 @@ namespace Lorvedor.Plugins
                     return;
                 }
 
-                ushort intTBRValue;
-                if (!ushort.TryParse(this.tbRoiSizeY.Text, out intTBRValue))
+                ushort inputValue;
+                if (!ushort.TryParse(this.tbRoiSizeY.Text, out inputValue))
                 {
                     MessageBox.Show("Value not parsable!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
                 }
 
-                if (intTBRValue < 2 || intTBRValue > 240)
+                if (inputValue < 2 || inputValue > 240)
                 {
                     MessageBox.Show("Value not within 2 and 240!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
@@ -1726,7 +1725,7 @@ namespace Lorvedor.Plugins
                 Register otherTLtNRoiSize = this.lorvedorTofApi_.readRegister("t" + otherFrameTable + "_roi_size");
                 Register tLtNRoiSize = this.lorvedorTofApi_.newRegister("t" + copyFrameTable + "_roi_size");
                 tLtNRoiSize.rawValue = otherTLtNRoiSize.rawValue & 0xFFFFFFFFFFFF00FF;
-                tLtNRoiSize.rawValue = tLtNRoiSize.rawValue | (ushort)(intTBRValue << 8);
+                tLtNRoiSize.rawValue = tLtNRoiSize.rawValue | (ushort)(inputValue << 8);
                 tLtNRoiSize.write();
 
                 Evk7512xConfigurationHelper.switchTable(this.lorvedorTofApi_);
@@ -1772,15 +1771,15 @@ namespace Lorvedor.Plugins
                     return;
                 }
 
-                ushort intTBRValue;
-                if (!ushort.TryParse(this.tbStatisticsLimitUpper.Text, out intTBRValue))
+                ushort inputValue;
+                if (!ushort.TryParse(this.tbStatisticsLimitUpper.Text, out inputValue))
                 {
                     MessageBox.Show("Value not parsable!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
                 }
 
                 // The limit is 12-bit, 0..4095.
-                if (intTBRValue > 4095)
+                if (inputValue > 4095)
                 {
                     MessageBox.Show("Value not within 0 and 4095!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
@@ -1792,7 +1791,7 @@ namespace Lorvedor.Plugins
 
                 // The limit fills the whole register, so it is written directly without merging
                 // from the other table.
-                this.lorvedorTofApi_.writeRegister("t" + copyFrameTable + "_upper_limit", (ulong)intTBRValue);
+                this.lorvedorTofApi_.writeRegister("t" + copyFrameTable + "_upper_limit", (ulong)inputValue);
 
                 Evk7512xConfigurationHelper.switchTable(this.lorvedorTofApi_);
 
@@ -1836,14 +1835,14 @@ namespace Lorvedor.Plugins
                     return;
                 }
 
-                ushort intTBRValue;
-                if (!ushort.TryParse(this.tbStatisticsLimitLower.Text, out intTBRValue))
+                ushort inputValue;
+                if (!ushort.TryParse(this.tbStatisticsLimitLower.Text, out inputValue))
                 {
                     MessageBox.Show("Value not parsable!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
                 }
 
-                if (intTBRValue > 4095)
+                if (inputValue > 4095)
                 {
                     MessageBox.Show("Value not within 0 and 4095!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
@@ -1853,7 +1852,7 @@ namespace Lorvedor.Plugins
                 if (copyFrameTable == null) return;
                 string otherFrameTable = (1 - (int.Parse(copyFrameTable) - 1) + 1).ToString();
 
-                this.lorvedorTofApi_.writeRegister("t" + copyFrameTable + "_lower_limit", (ulong)intTBRValue);
+                this.lorvedorTofApi_.writeRegister("t" + copyFrameTable + "_lower_limit", (ulong)inputValue);
 
                 Evk7512xConfigurationHelper.switchTable(this.lorvedorTofApi_);
 
@@ -1867,55 +1866,55 @@ namespace Lorvedor.Plugins
         {
             // Enter runs the same handler as the Set button, passing null sender and args, which
             // the handler does not use.
-            if (e.Key == System.Windows.Input.Key.Return || e.Key == System.Windows.Input.Key.Return)
+            if (e.Key == System.Windows.Input.Key.Return)
                 this.bttnSetIntegrationTime_Click(null, null);
         }
 
         private void tbFrameRate_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            if (e.Key == System.Windows.Input.Key.Return || e.Key == System.Windows.Input.Key.Return)
+            if (e.Key == System.Windows.Input.Key.Return)
                 this.bttnSetFrameRate_Click(null, null);
         }
 
         private void tbIlluminationPower_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            if (e.Key == System.Windows.Input.Key.Return || e.Key == System.Windows.Input.Key.Return)
+            if (e.Key == System.Windows.Input.Key.Return)
                 this.bttnSetIlluminationPower_Click(null, null);
         }
 
         private void tbRoiStartX_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            if (e.Key == System.Windows.Input.Key.Return || e.Key == System.Windows.Input.Key.Return)
+            if (e.Key == System.Windows.Input.Key.Return)
                 this.bttnSetRoiStartX_Click(null, null);
         }
 
         private void tbRoiStartY_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            if (e.Key == System.Windows.Input.Key.Return || e.Key == System.Windows.Input.Key.Return)
+            if (e.Key == System.Windows.Input.Key.Return)
                 this.bttnSetRoiStartY_Click(null, null);
         }
 
         private void tbRoiSizeX_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            if (e.Key == System.Windows.Input.Key.Return || e.Key == System.Windows.Input.Key.Return)
+            if (e.Key == System.Windows.Input.Key.Return)
                 this.bttnSetRoiSizeX_Click(null, null);
         }
 
         private void tbRoiSizeY_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            if (e.Key == System.Windows.Input.Key.Return || e.Key == System.Windows.Input.Key.Return)
+            if (e.Key == System.Windows.Input.Key.Return)
                 this.bttnSetRoiSizeY_Click(null, null);
         }
 
         private void tbStatisticsLimitUpper_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            if (e.Key == System.Windows.Input.Key.Return || e.Key == System.Windows.Input.Key.Return)
+            if (e.Key == System.Windows.Input.Key.Return)
                 this.bttnSetRoiStatisticsLimitUpper_Click(null, null);
         }
 
         private void tbStatisticsLimitLower_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            if (e.Key == System.Windows.Input.Key.Return || e.Key == System.Windows.Input.Key.Return)
+            if (e.Key == System.Windows.Input.Key.Return)
                 this.bttnSetRoiStatisticsLimitLower_Click(null, null);
         }
 
@@ -1961,8 +1960,8 @@ namespace Lorvedor.Plugins
                 Register tLtNSettings = this.lorvedorTofApi_.newRegister("t" + copyFrameTable + "_settings");
                 // Clears bit 11 in a copy of the other table's settings.
                 tLtNSettings.rawValue = otherTLtNSettings.rawValue & 0xFFFFFFFFFFFFF7FF;
-                // Decimal 2048 equals 1 << 11, so only bit 11 can be set.
-                tLtNSettings.rawValue = tLtNSettings.rawValue | (uint)((this.comboMetadata2.SelectedIndex << 11) & 000000000000002048);
+                // 0x800 is 1 << 11, so only bit 11 can be set.
+                tLtNSettings.rawValue = tLtNSettings.rawValue | (uint)((this.comboMetadata2.SelectedIndex << 11) & 0x800);
                 tLtNSettings.write();
 
                 Evk7512xConfigurationHelper.switchTable(this.lorvedorTofApi_);
@@ -2482,9 +2481,9 @@ namespace Lorvedor.Plugins
                     this.bttnGetMetadata2_Click(null, null);
                 });
 
-                // The visibility flags are read on the pool thread, and Visible is compared
-                // through a byte cast. Gain and binning reads run only for rows currently shown.
-                if ((byte)this.pluginSettings.Visibility1 == (byte)Visibility.Visible) //If gain mode on UI is shown
+                // The visibility flags are read on the pool thread. Gain and binning reads run only
+                // for rows currently shown.
+                if (this.pluginSettings.Visibility1 == Visibility.Visible) //If gain mode on UI is shown
                 {
                     System.Threading.Thread.Sleep(42);
                     Dispatcher.Invoke(delegate ()
@@ -2494,7 +2493,7 @@ namespace Lorvedor.Plugins
                     });
                 }
 
-                if ((byte)this.pluginSettings.Visibility2 == (byte)Visibility.Visible) //However if it isn't gain mode on UI
+                if (this.pluginSettings.Visibility2 == Visibility.Visible) //However if it isn't gain mode on UI
                 {
                     System.Threading.Thread.Sleep(42);
                     Dispatcher.Invoke(delegate ()
@@ -2504,7 +2503,7 @@ namespace Lorvedor.Plugins
                     });
                 }
 
-                if ((byte)this.pluginSettings.Visibility3 == (byte)Visibility.Visible)
+                if (this.pluginSettings.Visibility3 == Visibility.Visible)
                 {
                     System.Threading.Thread.Sleep(42);
                     Dispatcher.Invoke(delegate ()

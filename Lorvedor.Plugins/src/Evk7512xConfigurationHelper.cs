@@ -202,9 +202,7 @@ namespace Lorvedor.Plugins
             UInt32[] integrationTimes;
 
             string frameTableInd = getFrameTableInd(lorvedorTofApi, true);
-            int right;
-            int left;
-            UInt32 modulationFrequency = getModulationFrequency(lorvedorTofApi, out left, out right, frameTableInd);
+            UInt32 modulationFrequency = getModulationFrequency(lorvedorTofApi, out _, out _, frameTableInd);
 
             int phaseCount = getPhaseCount(lorvedorTofApi, frameTableInd);
             integrationTimes = new UInt32[phaseCount];
@@ -228,9 +226,7 @@ namespace Lorvedor.Plugins
             // go into the copy.
             string frameTableInd = (1 - (int.Parse(frameTableIndAct) - 1) + 1).ToString();
 
-            int right;
-            int left;
-            UInt32 modulationFrequency = getModulationFrequency(lorvedorTofApi, out left, out right, frameTableInd);
+            UInt32 modulationFrequency = getModulationFrequency(lorvedorTofApi, out _, out _, frameTableInd);
 
             int phaseCount = getPhaseCount(lorvedorTofApi, frameTableInd);
 
@@ -298,8 +294,7 @@ namespace Lorvedor.Plugins
         public static float getFrameRate(LorvedorTofApi lorvedorTofApi) {
             string frameTableInd = getFrameTableInd(lorvedorTofApi, true);
 
-            int unusedVar;
-            UInt32 modulationFrequency = getModulationFrequency(lorvedorTofApi, out unusedVar, out unusedVar, frameTableInd);
+            UInt32 modulationFrequency = getModulationFrequency(lorvedorTofApi, out _, out _, frameTableInd);
             int phaseCount = getPhaseCount(lorvedorTofApi, frameTableInd);
 
             Register timClockCurrent = lorvedorTofApi.readRegister("TimClockCurrent");
@@ -379,8 +374,7 @@ namespace Lorvedor.Plugins
             // frameTableIndAct is the copy that receives the idle time.
             string frameTableInd = (1 - (int.Parse(frameTableIndAct) - 1) + 1).ToString();
 
-            int unusedVar;
-            UInt32 modulationFrequency = getModulationFrequency(lorvedorTofApi, out unusedVar, out unusedVar, frameTableInd);
+            UInt32 modulationFrequency = getModulationFrequency(lorvedorTofApi, out _, out _, frameTableInd);
             int phaseCount = getPhaseCount(lorvedorTofApi, frameTableInd);
 
             Register timClockCurrent = lorvedorTofApi.readRegister("TimClockCurrent");
@@ -462,9 +456,9 @@ namespace Lorvedor.Plugins
             // idletime0 42,378.
             t1_t0_idletime0.rawValue = idleCount & 0xFFFF;
             t1_t0_idletime0.write();
-            Register t1_t0_idletime = lorvedorTofApi.newRegister("t" + frameTableIndAct + "_idletime1");
-            t1_t0_idletime.rawValue = (idleCount >> 16) & 0xFFFF;
-            t1_t0_idletime.write();
+            Register t1_t0_idletime1 = lorvedorTofApi.newRegister("t" + frameTableIndAct + "_idletime1");
+            t1_t0_idletime1.rawValue = (idleCount >> 16) & 0xFFFF;
+            t1_t0_idletime1.write();
             switchTable(lorvedorTofApi);
         }
         public static void resetTofCc(LorvedorTofApi lorvedorTofApi) {
