@@ -837,12 +837,12 @@ namespace Lorvedor.Plugins
 			if (module.GetType() == typeof(RegisterAccess))
 			{
 				RegisterAccess r = (RegisterAccess)module;
-				addRegisterAccess(r, (Dictionary<string, object>)r.settings.getPersistentDic());
+				addRegisterAccess(r, r.settings.getPersistentDic());
 			}
 			else if (module.GetType() == typeof(ViewHolder))
 			{
 				ViewHolder v = (ViewHolder)module;
-				addImage(v, (Dictionary<string, object>)v.settings.getPersistentDic());
+				addImage(v, v.settings.getPersistentDic());
 			}
 			localSettingChangedHandler("Width", settings.width);
 		}
@@ -896,7 +896,7 @@ namespace Lorvedor.Plugins
 
 		private void tbIntegrationTime_KeyDown(object sender, KeyEventArgs e)
 		{
-			if (e.Key == Key.Return || e.Key == Key.Return)
+			if (e.Key == Key.Return)
 			{
 				bttnSetIntegrationTime_Click(null, null);
 			}
@@ -982,7 +982,7 @@ namespace Lorvedor.Plugins
 
 		private void tbFrameRate_KeyDown(object sender, KeyEventArgs e)
 		{
-			if (e.Key == Key.Return || e.Key == Key.Return)
+			if (e.Key == Key.Return)
 			{
 				bttnSetFrameRate_Click(null, null);
 			}
@@ -1066,7 +1066,7 @@ namespace Lorvedor.Plugins
 
 		private void tbDistOffset_KeyDown(object sender, KeyEventArgs e)
 		{
-			if (e.Key == Key.Return || e.Key == Key.Return)
+			if (e.Key == Key.Return)
 			{
 				bttnSetDistOffset_Click(null, null);
 			}
@@ -1153,7 +1153,7 @@ namespace Lorvedor.Plugins
 
 		private void tbModulationFrequency_KeyDown(object sender, KeyEventArgs e)
 		{
-			if (e.Key == Key.Return || e.Key == Key.Return)
+			if (e.Key == Key.Return)
 			{
 				bttnSetModulationFrequency_Click(null, null);
 			}
@@ -1240,7 +1240,7 @@ namespace Lorvedor.Plugins
 
 		private void tbIllumPower_KeyDown(object sender, KeyEventArgs e)
 		{
-			if (e.Key == Key.Return || e.Key == Key.Return)
+			if (e.Key == Key.Return)
 			{
 				bttnSetIllumPower_Click(null, null);
 			}
